@@ -38,6 +38,15 @@ public class Melleno2WebServiceGateway : IMelleno2WebServiceGateway, IDisposable
     #region Inicializacja
 
     /// <summary>
+    /// XmlUtils.Deserialize reads replies as windows-1250, which .NET has only once the code-page
+    /// provider is registered.
+    /// </summary>
+    static Melleno2WebServiceGateway()
+    {
+        System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+    }
+
+    /// <summary>
     /// Calls stay disabled until Initialize supplies credentials.
     /// </summary>
     public Melleno2WebServiceGateway(ILogger? logger = null)
@@ -95,12 +104,14 @@ public class Melleno2WebServiceGateway : IMelleno2WebServiceGateway, IDisposable
 
             _client = new MelleNo2WSDLPortTypeClient(wsBinding, new EndpointAddress(url));
         }
+#if NETFRAMEWORK
         else
         {
             // With no URL, binding and address come from the endpoint configuration named
             // "MelleNo2WSDLPort" in the application config.
             _client = new MelleNo2WSDLPortTypeClient("MelleNo2WSDLPort");
         }
+#endif
     }
 
     #endregion

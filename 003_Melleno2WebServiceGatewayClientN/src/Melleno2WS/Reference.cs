@@ -238,16 +238,17 @@ namespace Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS {
     }
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    public interface MelleNo2WSDLPortTypeChannel : Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS.MelleNo2WSDLPortType, System.ServiceModel.IClientChannel {
+    public interface MelleNo2WSDLPortTypeChannel : global::Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS.MelleNo2WSDLPortType, System.ServiceModel.IClientChannel {
     }
     
     [System.Diagnostics.DebuggerStepThroughAttribute()]
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.ServiceModel", "4.0.0.0")]
-    public class MelleNo2WSDLPortTypeClient : System.ServiceModel.ClientBase<Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS.MelleNo2WSDLPortType>, Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS.MelleNo2WSDLPortType {
+    public class MelleNo2WSDLPortTypeClient : System.ServiceModel.ClientBase<global::Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS.MelleNo2WSDLPortType>, global::Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS.MelleNo2WSDLPortType {
         
         public MelleNo2WSDLPortTypeClient() {
         }
         
+#if NETFRAMEWORK
         public MelleNo2WSDLPortTypeClient(string endpointConfigurationName) : 
                 base(endpointConfigurationName) {
         }
@@ -260,6 +261,7 @@ namespace Melleno2WebServiceGateway.ClientNetFramework.Melleno2WS {
                 base(endpointConfigurationName, remoteAddress) {
         }
         
+#endif
         public MelleNo2WSDLPortTypeClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
         }
