@@ -7,7 +7,7 @@ internal static class SqlTools
     /// <summary>
     /// Null columns map to defaults: empty string here, DateTime.MinValue and 0 below.
     /// </summary>
-    public static string SafeGetString(SqlDataReader reader, int colIndex)
+    public static string SafeGetString(this SqlDataReader reader, int colIndex)
     {
         if (!reader.IsDBNull(colIndex))
         {
@@ -18,7 +18,7 @@ internal static class SqlTools
         return string.Empty;
     }
 
-    public static DateTime SafeGetDateTime(SqlDataReader reader, int colIndex)
+    public static DateTime SafeGetDateTime(this SqlDataReader reader, int colIndex)
     {
         if (!reader.IsDBNull(colIndex))
         {
@@ -31,7 +31,7 @@ internal static class SqlTools
     /// <summary>
     /// Unlike SafeGetDateTime, keeps null distinct from DateTime.MinValue.
     /// </summary>
-    public static DateTime? GetDateTime(SqlDataReader reader, int colIndex)
+    public static DateTime? GetDateTime(this SqlDataReader reader, int colIndex)
     {
         if (!reader.IsDBNull(colIndex))
         {
@@ -41,7 +41,7 @@ internal static class SqlTools
         return null;
     }
 
-    public static int SafeGetInt(SqlDataReader reader, int colIndex)
+    public static int SafeGetInt(this SqlDataReader reader, int colIndex)
     {
         if (!reader.IsDBNull(colIndex))
         {

@@ -1,0 +1,13 @@
+// Stand-in server for the outside services that can't be had here: the Melleno2 web service
+// (SOAP 1.1). It listens on 127.0.0.1 only, keeps its state in memory while it runs and answers
+// from that state; GET /stand-in/... lets a caller read back what it stored.
+using StandInServer;
+
+var builder = WebApplication.CreateBuilder(args);
+var app = builder.Build();
+
+var melleno2 = new Melleno2Service(app.Configuration.GetSection("Melleno2"));
+app.MapPost("/melleno2", melleno2.Handle);
+app.MapGet("/stand-in/melleno2/statusy", () => melleno2.Statusy);
+
+app.Run();

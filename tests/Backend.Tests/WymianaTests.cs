@@ -1,0 +1,108 @@
+using System.Data.SqlClient;
+using FensaRio;
+using FensaRio.Model;
+using MelleNo2Klient;
+
+namespace Backend.Tests;
+
+[Collection("Melleno2")]
+public class WymianaTests
+{
+    private static async Task<(string IdPrzesylki, string Folder)> Wyslij(string aplikacjaCel, int rozmiarPaczki)
+    {
+        var instA = Sites.Zarejestruj("P001", "1234567890", Sites.AplikacjaA);
+        var a = Sites.Klient("Melleno2", rozmiarPaczki);
+        var folder = Directory.CreateTempSubdirectory("wymiana").FullName;
+        File.WriteAllText(Path.Combine(folder, "opis.txt"), "Przesyłka testowa");
+        File.WriteAllBytes(Path.Combine(folder, "duzy.bin"), Enumerable.Range(0, 6000).Select(_ => (byte)Random.Shared.Next(256)).ToArray());
+        var id = await a.DodajPrzesylkeTyped(new DodajPrzesylke
+        {
+            IdInstalacji = instA, TypPrzesylki = "AKT", IdAplikacjiZrodlo = Sites.AplikacjaA, IdAplikacjiCel = aplikacjaCel,
+            Nazwa = "Aktualizacja", DataWys = DateTime.Today, DataWykOd = DateTime.Today,
+            Pliki = new DodajPrzesylkePliki { Plik = [new() { Nazwa = Path.Combine(folder, "opis.txt"), Typ = "TXT" }, new() { Nazwa = Path.Combine(folder, "duzy.bin"), Typ = "BIN" }] }
+        });
+        var wymiana = await a.Wymiana(instA);
+        Assert.True(wymiana.IsSuccess, wymiana.Error.Description);
+        Assert.Equal("WPW", (await a.ListaPrzesylekTyped(idPrzesylki: id.Value)).Value.Przesylki[0].Status);
+        return (id.Value, folder);
+    }
+
+    [Fact]
+    public async Task AShipmentMovesFromOneInstallationToAnother()
+    {
+        var aplikacjaB = Guid.NewGuid().ToString("B").ToUpperInvariant();
+        var (idPrzesylki, folder) = await Wyslij(aplikacjaB, 2000);
+        var instB = Sites.Zarejestruj("P002", "9876543210", aplikacjaB);
+        var b = Sites.Klient("Melleno2_B");
+
+        var wymiana = await b.Wymiana(instB);
+        Assert.True(wymiana.IsSuccess, wymiana.Error.Description);
+        var przesylka = Assert.Single((await b.ListaPrzesylekTyped(idInstalacji: instB)).Value.Przesylki);
+        Assert.Equal(idPrzesylki, przesylka.IdPrzesylki);
+        Assert.Equal("DOW", przesylka.Status);
+        Assert.Equal("O", przesylka.Kierunek);
+        Assert.True(przesylka.IloscPaczek > 1);
+
+        var cel = Directory.CreateTempSubdirectory("wymiana-cel").FullName;
+        var pliki = (await b.ListaPlikowTyped(idInstalacji: instB, status: "DOW")).Value.Pliki;
+        Assert.Equal(2, pliki.Count);
+        foreach (var plik in pliki)
+        {
+            Assert.True((await b.ZapiszPlik(plik.IdPliku, cel)).IsSuccess);
+            Assert.Equal(File.ReadAllBytes(Path.Combine(folder, plik.Nazwa)), File.ReadAllBytes(Path.Combine(cel, plik.Nazwa)));
+        }
+
+        Assert.True((await b.StatusPrzesylki(idPrzesylki, instB, "WYK")).IsSuccess);
+        Assert.True((await b.Wymiana(instB)).IsSuccess);
+        var statusy = await Repo.Get("http://127.0.0.1:8095/stand-in/melleno2/statusy");
+        Assert.Contains($"\"{instB}|", statusy);
+        Assert.Contains("\"WYK\"", statusy);
+        Assert.DoesNotContain("POB", statusy.Split(',').Where(s => s.Contains(instB)));
+    }
+
+    [Fact]
+    public async Task APackageWithAWrongCrcIsNotStored()
+    {
+        var aplikacjaC = Guid.NewGuid().ToString("B").ToUpperInvariant();
+        var (idPrzesylki, _) = await Wyslij(aplikacjaC, 4000);
+        var czesc = Directory.GetFiles(Path.Combine(Repo.Root, ".run", "ftp", "melleno"), idPrzesylki.Trim('{', '}') + "_001.part").Single();
+        File.AppendAllText(czesc, "zmiana");
+        var instC = Sites.Zarejestruj("P002", "9876543210", aplikacjaC);
+
+        var wymiana = await Sites.Klient("Melleno2_B").Wymiana(instC);
+        Assert.True(wymiana.IsFailure);
+        Assert.Contains("Niezgodna suma kontrolna CRC", wymiana.Error.Description);
+        await using var connection = new SqlConnection(Sites.ConnectionString("Melleno2_B"));
+        await connection.OpenAsync();
+        var statusy = new List<string>();
+        using (var reader = await new SqlCommand($"SELECT status FROM paczki WHERE id_przesylki = '{idPrzesylki}' ORDER BY sciezka", connection).ExecuteReaderAsync())
+            while (await reader.ReadAsync())
+                statusy.Add(reader.GetString(0));
+        Assert.Equal(["INP", "POB"], statusy);
+        Assert.Equal("WPP", (string)await new SqlCommand($"SELECT status FROM przesylki WHERE id_przesylki = '{idPrzesylki}'", connection).ExecuteScalarAsync());
+    }
+
+    [Fact]
+    public async Task ARefusedFtpAccountAndAnUnreachableServiceFail()
+    {
+        var instD = Sites.Zarejestruj("P002", "9876543210", Guid.NewGuid().ToString("B"));
+        var idPrzesylki = Guid.NewGuid().ToString("B");
+        await using (var connection = new SqlConnection(Sites.ConnectionString("Melleno2_B")))
+        {
+            await connection.OpenAsync();
+            await new SqlCommand($"INSERT INTO przesylki (id_przesylki, kierunek, status, ilosc_czesci) VALUES ('{idPrzesylki}', 'O', 'WPP', 1)", connection).ExecuteNonQueryAsync();
+            await new SqlCommand($"INSERT INTO pdi VALUES ('{idPrzesylki}', '{instD}', 'WPP')", connection).ExecuteNonQueryAsync();
+            await new SqlCommand($"INSERT INTO paczki (id_paczki, id_przesylki, sciezka, uzytkownik, haslo, crc, status, id_instalacji) VALUES ('{Guid.NewGuid():B}', '{idPrzesylki}', 'ftp://127.0.0.1/melleno/x.part', 'melleno', 'zle-haslo', '0', 'INP', '{instD}')", connection).ExecuteNonQueryAsync();
+        }
+        var odmowa = await Sites.Klient("Melleno2_B").Wymiana(instD);
+        Assert.True(odmowa.IsFailure);
+        Assert.Contains("Pobieranie paczki", odmowa.Error.Description);
+
+        var bezUslugi = Melleno2KlientBuilder.Create()
+            .WithWebService(new Melleno2WebServiceGateway.Contracts.Melleno2WebServiceOptions { User = "melleno", Pass = "melleno-pass", Url = "http://127.0.0.1:1/melleno2" })
+            .WithParameters(new Melleno2KlientParameters { ConnectionString = Sites.ConnectionString("Melleno2_B") }).Build();
+        var brak = await bezUslugi.Wymiana(instD);
+        Assert.True(brak.IsFailure);
+        Assert.Contains("ListaPlikow: Błąd komunikacji z WebService", brak.Error.Description);
+    }
+}
