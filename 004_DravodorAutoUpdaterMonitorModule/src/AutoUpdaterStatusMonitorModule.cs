@@ -68,7 +68,7 @@ namespace Dravodor.AutoUpdater.MonitorModules
             // today's file is still being written.
             var logFileErrors = GetLogErrors(DateTime.Now.Date.AddDays(-1)).ConfigureAwait(false).GetAwaiter().GetResult();
 
-            var flags = GetFlags(moduleParameters.AuthServerApiUrl).ConfigureAwait(false).GetAwaiter().GetResult();
+            var flags = GetFlags(moduleParameters.AuthServerApiUrl, moduleParameters.InternetCheckAddress).ConfigureAwait(false).GetAwaiter().GetResult();
 
             var monitorStatus = new MonitorStatus
             {
@@ -293,14 +293,14 @@ namespace Dravodor.AutoUpdater.MonitorModules
             return result;
         }
 
-        private async Task<Dictionary<string, string>> GetFlags(string authServerApiUrl)
+        private async Task<Dictionary<string, string>> GetFlags(string authServerApiUrl, string internetCheckAddress)
         {
             var flags = new Dictionary<string, string>();
 
             // Only the network call is retried; a non-success status returns null without
             // throwing, so it is not retried.
             var authServerAccess = await sendPipeline.ExecuteAsync(async token => await flagsService.GetAuthServerAccess(authServerApiUrl).ConfigureAwait(false)).ConfigureAwait(false);
-            var ipAddress = flagsService.GetIpAddressFromSystem();
+            var ipAddress = flagsService.GetIpAddressFromSystem(internetCheckAddress);
             var osVersion = flagsService.CheckOsVersion();
             var netFrameworkVersion = flagsService.CheckNetFrameworkVersion();
 
@@ -322,5 +322,7 @@ namespace Dravodor.AutoUpdater.MonitorModules
         public string EncryptedMonitorApiKey { get; set; }
         public string SystemName { get; set; }
         public List<string> Paths { get; set; } = [];
+        /// <summary>The address whose route gives the IpAddress flag.</summary>
+        public string InternetCheckAddress { get; set; } = SystemUtils.DEFAULT_INTERNET_CHECK_ADDRESS;
     }
 }

@@ -1,5 +1,5 @@
 // Stand-in server for the outside services that can't be had here: the Melleno2 web service
-// (SOAP 1.1). It listens on 127.0.0.1 only, keeps its state in memory while it runs and answers
+// (SOAP 1.1), the Monitor API and its auth server's /api/info. It listens on 127.0.0.1 only, keeps its state in memory while it runs and answers
 // from that state; GET /stand-in/... lets a caller read back what it stored.
 using StandInServer;
 
@@ -9,5 +9,17 @@ var app = builder.Build();
 var melleno2 = new Melleno2Service(app.Configuration.GetSection("Melleno2"));
 app.MapPost("/melleno2", melleno2.Handle);
 app.MapGet("/stand-in/melleno2/statusy", () => melleno2.Statusy);
+
+var monitorApiKey = app.Configuration["MonitorApi:ApiKey"];
+var autoUpdaterStatuses = new System.Collections.Concurrent.ConcurrentQueue<System.Text.Json.JsonElement>();
+app.MapPost("/api/v1/autoupdater-monitoring", (HttpRequest request, System.Text.Json.JsonElement status) =>
+{
+    if (request.Headers["X-API-KEY"] != monitorApiKey)
+        return Results.Unauthorized();
+    autoUpdaterStatuses.Enqueue(status);
+    return Results.Ok();
+});
+app.MapGet("/stand-in/monitor/autoupdater", () => autoUpdaterStatuses);
+app.MapGet("/api/info", () => new { name = "Stand-in auth server", version = "1.0" });
 
 app.Run();

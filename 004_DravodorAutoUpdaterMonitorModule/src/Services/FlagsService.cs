@@ -54,11 +54,11 @@ namespace Dravodor.AutoUpdater.MonitorModules.Services
             return null;
         }
 
-        internal string GetIpAddressFromSystem()
+        internal string GetIpAddressFromSystem(string internetCheckAddress)
         {
             // Reports the local address the OS would use to reach the internet, or null when no
             // route exists.
-            return systemUtils.GetLocalIpInternet()?.ToString();
+            return systemUtils.GetLocalIpInternet(internetCheckAddress)?.ToString();
         }
 
         internal string CheckNetFrameworkVersion()

@@ -7,6 +7,8 @@ namespace Dravodor.AutoUpdater.MonitorModules.Services
 {
     internal class SystemUtils
     {
+        internal const string DEFAULT_INTERNET_CHECK_ADDRESS = "8.8.8.8";
+
         private readonly ILogger logger;
 
         internal SystemUtils(ILogger logger)
@@ -136,12 +138,12 @@ namespace Dravodor.AutoUpdater.MonitorModules.Services
         /// Connecting a UDP socket sends no packet; it only makes the OS pick a route and fill in
         /// the local endpoint. The destination just selects that route.
         /// </summary>
-        internal IPAddress GetLocalIpInternet()
+        internal IPAddress GetLocalIpInternet(string internetCheckAddress = DEFAULT_INTERNET_CHECK_ADDRESS)
         {
             try
             {
                 using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
-                socket.Connect("8.8.8.8", 53);
+                socket.Connect(internetCheckAddress, 53);
 
                 if (socket.LocalEndPoint is IPEndPoint endPoint)
                 {
