@@ -194,8 +194,8 @@ BEGIN
     FROM pliki WHERE id_pliku = P_ID_PLIKU;
 END//
 
--- Shipments matching every filter given (NULL: no filter; dates as yyyyMMdd text). With an
--- installation, only its shipments, with its own status.
+-- Shipments matching every filter given (NULL: no filter; dates as yyyyMMdd text; a shipment with
+-- no data_wyk_do is valid without end). With an installation, only its shipments, with its own status.
 CREATE PROCEDURE PRZESYLKI_POKAZ(IN P_ID_PRZESYLKI VARCHAR(38), IN P_PRZESYLKA_TYP VARCHAR(100),
   IN P_APLIKACJA_ZRODLO VARCHAR(38), IN P_APLIKACJA_CEL VARCHAR(38), IN P_WERSJA VARCHAR(50),
   IN P_WERSJA_POP VARCHAR(50), IN P_KIERUNEK CHAR(1),
@@ -226,7 +226,7 @@ BEGIN
        AND (P_DATA_ODB_WYS_KON IS NULL OR DATE_FORMAT(p.data_odb_wys, '%Y%m%d') <= P_DATA_ODB_WYS_KON)
        AND (P_DATA_WYK_OD_POCZ IS NULL OR DATE_FORMAT(p.data_wyk_od, '%Y%m%d') >= P_DATA_WYK_OD_POCZ)
        AND (P_DATA_WYK_OD_KON IS NULL OR DATE_FORMAT(p.data_wyk_od, '%Y%m%d') <= P_DATA_WYK_OD_KON)
-       AND (P_DATA_WYK_DO_POCZ IS NULL OR DATE_FORMAT(p.data_wyk_do, '%Y%m%d') >= P_DATA_WYK_DO_POCZ)
+       AND (P_DATA_WYK_DO_POCZ IS NULL OR p.data_wyk_do IS NULL OR DATE_FORMAT(p.data_wyk_do, '%Y%m%d') >= P_DATA_WYK_DO_POCZ)
        AND (P_DATA_WYK_DO_KON IS NULL OR DATE_FORMAT(p.data_wyk_do, '%Y%m%d') <= P_DATA_WYK_DO_KON)
        AND (P_DATA_WPISU_POCZ IS NULL OR DATE_FORMAT(p.data_wpisu, '%Y%m%d') >= P_DATA_WPISU_POCZ)
        AND (P_DATA_WPISU_KON IS NULL OR DATE_FORMAT(p.data_wpisu, '%Y%m%d') <= P_DATA_WPISU_KON)
@@ -274,7 +274,7 @@ BEGIN
        AND (P_DATA_ODB_WYS_KON IS NULL OR DATE_FORMAT(p.data_odb_wys, '%Y%m%d') <= P_DATA_ODB_WYS_KON)
        AND (P_DATA_WYK_OD_POCZ IS NULL OR DATE_FORMAT(p.data_wyk_od, '%Y%m%d') >= P_DATA_WYK_OD_POCZ)
        AND (P_DATA_WYK_OD_KON IS NULL OR DATE_FORMAT(p.data_wyk_od, '%Y%m%d') <= P_DATA_WYK_OD_KON)
-       AND (P_DATA_WYK_DO_POCZ IS NULL OR DATE_FORMAT(p.data_wyk_do, '%Y%m%d') >= P_DATA_WYK_DO_POCZ)
+       AND (P_DATA_WYK_DO_POCZ IS NULL OR p.data_wyk_do IS NULL OR DATE_FORMAT(p.data_wyk_do, '%Y%m%d') >= P_DATA_WYK_DO_POCZ)
        AND (P_DATA_WYK_DO_KON IS NULL OR DATE_FORMAT(p.data_wyk_do, '%Y%m%d') <= P_DATA_WYK_DO_KON)
        AND (P_DATA_WPISU_POCZ IS NULL OR DATE_FORMAT(p.data_wpisu, '%Y%m%d') >= P_DATA_WPISU_POCZ)
        AND (P_DATA_WPISU_KON IS NULL OR DATE_FORMAT(p.data_wpisu, '%Y%m%d') <= P_DATA_WPISU_KON)

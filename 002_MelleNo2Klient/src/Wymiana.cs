@@ -64,11 +64,16 @@ public partial class Melleno2Klient
         return false;
     }
 
-    private static Result<T> Wynik<T>(FensaRio.Model.WebServiceGateway.GatewayResponse<T> response, string krok) where T : class
+    /// <summary>
+    /// The service answers its own errors as text such as "[ERR_ID]": those are failures too.
+    /// </summary>
+    private static Result<string> Wynik(FensaRio.Model.WebServiceGateway.GatewayResponse<string> response, string krok)
     {
-        return response.Success
-            ? Result<T>.Success(response.Data)
-            : Result<T>.Failure(new Error(krok, string.Join(" ", new[] { response.ErrorMessage }.Concat(response.Errors).Distinct())));
+        if (!response.Success)
+            return Result<string>.Failure(new Error(krok, string.Join(" ", new[] { response.ErrorMessage }.Concat(response.Errors).Distinct())));
+        return response.Data?.StartsWith("[ERR", StringComparison.Ordinal) == true
+            ? Result<string>.Failure(new Error(krok, response.Data))
+            : Result<string>.Success(response.Data);
     }
 
     /// <summary>

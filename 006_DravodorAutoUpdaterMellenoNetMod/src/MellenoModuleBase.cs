@@ -36,6 +36,15 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
             }
         }
 
+        /// <summary>
+        /// XmlUtils.SerializeToXml writes Windows-1250, which .NET has only once the code-page
+        /// provider is registered.
+        /// </summary>
+        static MellenoModuleBase()
+        {
+            System.Text.Encoding.RegisterProvider(System.Text.CodePagesEncodingProvider.Instance);
+        }
+
         protected MellenoModuleBase()
         { }
 

@@ -68,27 +68,27 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
             // Only received items (ODBIOR) in the "to be used" state are listed; package type
             // defaults to "AKT" when none is configured.
             var response = await Melleno2Klient.ListaPlikowTyped(
-                idPaczki: null,
-                nazwaPliku: null,
                 idPrzesylki: null,
-                nazwaPrzesylki: null,
-                typPaczki: packageType ?? "AKT",
-                statusPrzesylki: null,
-                idAplikacji: applicationId,
-                kodObiektu: null,
-                nazwaObiektu: null,
+                plikNazwa: null,
+                plikTyp: null,
+                plikWersja: null,
+                typPrzesylki: packageType ?? "AKT",
+                idAplikacjiZrodlo: null,
+                idAplikacjiCel: applicationId,
+                wersja: null,
+                wersjaPoprzednia: null,
                 kierunek: MellenoConsts.Kierunek.ODBIOR,
-                dataWysylkiOd: null,
-                dataWysylkiDo: null,
-                dataOdebraniaOd: null,
-                dataOdebraniaDo: null,
-                dataZapisaniaOd: null,
-                dataZapisaniaDo: null,
-                dataWygasnieciaOd: null,
-                dataWygasnieciaDo: null,
-                pobieranie: MellenoConsts.Status.DO_WYKORZYSTANIA,
-                powrotDoStatusu: null,
-                idInstancji: instanceId);
+                dataOdbWysPoczatek: null,
+                dataOdbWysKoniec: null,
+                dataWykOdPoczatek: null,
+                dataWykOdKoniec: null,
+                dataWykDoPoczatek: null,
+                dataWykDoKoniec: null,
+                dataWpisuPoczatek: null,
+                dataWpisuKoniec: null,
+                status: MellenoConsts.Status.DO_WYKORZYSTANIA,
+                crc: null,
+                idInstalacji: instanceId);
 
             // On a failed call an empty list is returned, so Execute skips saving and status
             // changes instead of failing.

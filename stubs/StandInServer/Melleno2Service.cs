@@ -12,12 +12,12 @@ public class Melleno2Service
     private static readonly XNamespace Ns = "urn:kolexoffice:Melleno2_WSDL";
 
     private readonly IConfigurationSection settings;
-    private readonly ConcurrentDictionary<string, (string Punkt, string IdAplikacji)> instalacje = new();
+    private readonly ConcurrentDictionary<string, (string Punkt, string IdAplikacji)> instalacje = new(StringComparer.OrdinalIgnoreCase);
     private readonly ConcurrentDictionary<string, XElement> paczki = new();
     private readonly object blokada = new();
 
     /// <summary>Statuses reported per installation and package.</summary>
-    public ConcurrentDictionary<string, string> Statusy { get; } = new();
+    public ConcurrentDictionary<string, string> Statusy { get; } = new(StringComparer.OrdinalIgnoreCase);
 
     public Melleno2Service(IConfigurationSection settings)
     {
@@ -40,7 +40,7 @@ public class Melleno2Service
                 "Halo" => instalacje.ContainsKey(Arg("sID")) ? "[OK]" : "[ERR_ID]",
                 "PunktInfo" => PunktInfo(Arg("sID")),
                 "GeneratorInstalacji" => GeneratorInstalacji(Arg("sPunkt"), Arg("sNIP"), Arg("sIdAplikacji")),
-                "InstalacjaPunkt" => instalacje.FirstOrDefault(i => i.Value == (Arg("sPunkt"), Arg("sIdAplikacji"))).Key ?? "[ERR_PUNKT]",
+                "InstalacjaPunkt" => instalacje.FirstOrDefault(i => i.Value.Punkt == Arg("sPunkt") && string.Equals(i.Value.IdAplikacji, Arg("sIdAplikacji"), StringComparison.OrdinalIgnoreCase)).Key ?? "[ERR_PUNKT]",
                 "ListaPlikow" => ListaPlikow(Arg("sID")),
                 "AdresFTP" => AdresFtp(Arg("sID")),
                 "NowePliki" => NowePliki(Arg("sID"), Arg("sXML")),

@@ -12,7 +12,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules.Utils
         /// Serializuje obiekt do formatu XML z maksymalnie czyszczoną treścią
         /// Można to odtworzyć XmlSerializerem
         /// </summary>
-        public static string SerializeToXml(object obj)
+        public static string SerializeToXml(this object obj)
         {
             if (obj == null) throw new ArgumentNullException(nameof(obj));
 
