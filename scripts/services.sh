@@ -14,10 +14,11 @@ start_mariadb() {
     (service mariadb start || /etc/init.d/mariadb start) >/dev/null
     STARTED+=(mariadb)
   fi
-  # Two Melleno2 sites (Melleno2, Melleno2_B), the VarastoStore host database, and the tests' user.
+  # Two Melleno2 sites (Melleno2, Melleno2_B), the VarastoStore host database (VarastoHost), the tests' user.
   mariadb <<SQL
 DROP DATABASE IF EXISTS Melleno2; CREATE DATABASE Melleno2 CHARACTER SET utf8mb4;
 DROP DATABASE IF EXISTS Melleno2_B; CREATE DATABASE Melleno2_B CHARACTER SET utf8mb4;
+DROP DATABASE IF EXISTS VarastoHost; CREATE DATABASE VarastoHost CHARACTER SET utf8mb4;
 CREATE USER IF NOT EXISTS 'melleno'@'localhost' IDENTIFIED BY 'melleno-db';
 CREATE USER IF NOT EXISTS 'melleno'@'127.0.0.1' IDENTIFIED BY 'melleno-db';
 GRANT ALL ON *.* TO 'melleno'@'localhost';
@@ -25,6 +26,7 @@ GRANT ALL ON *.* TO 'melleno'@'127.0.0.1';
 SQL
   mariadb Melleno2 < "$ROOT/002_MelleNo2Klient/sql/melleno2.sql"
   mariadb Melleno2_B < "$ROOT/002_MelleNo2Klient/sql/melleno2.sql"
+  mariadb VarastoHost < "$ROOT/stubs/varasto-host.sql"
 }
 
 start_ftp() {

@@ -423,7 +423,7 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
                             if (timestampR.Value == null || !long.TryParse(timestampR.Value.ToString(), out timestampTmp))
                             {
                                 LogInfo(String.Format("({0})Niepoprawny format zwroconego timestamp z procedury skladowanej", instanceName));
-                                return new WholesaleAndClientAppDataDtoList();
+                                return new WholesaleAndClientAppDataDtoList() { WholesaleAndClientAppDataList = new List<WholesaleAndClientAppDataDto>() };
                             }
                         }
                         // A zero output is treated as "no timestamp" and leaves NewTimestamp null.

@@ -1,5 +1,5 @@
 // Stand-in server for the outside services that can't be had here: the Melleno2 web service
-// (SOAP 1.1), the Monitor API and its auth server's /api/info. It listens on 127.0.0.1 only, keeps its state in memory while it runs and answers
+// (SOAP 1.1), the Monitor API and its auth server's /api/info, the central API. It listens on 127.0.0.1 only, keeps its state in memory while it runs and answers
 // from that state; GET /stand-in/... lets a caller read back what it stored.
 using StandInServer;
 
@@ -21,5 +21,17 @@ app.MapPost("/api/v1/autoupdater-monitoring", (HttpRequest request, System.Text.
 });
 app.MapGet("/stand-in/monitor/autoupdater", () => autoUpdaterStatuses);
 app.MapGet("/api/info", () => new { name = "Stand-in auth server", version = "1.0" });
+
+// The central API: stores the stock lists it is sent; a row without selling point or product is refused.
+var wholesale = new System.Collections.Concurrent.ConcurrentQueue<System.Text.Json.JsonElement>();
+app.MapPost("/api/WholesaleAndClientAppData/DaneZHurtowniIAplikacjiKlienckiej", (System.Text.Json.JsonElement body) =>
+{
+    var rows = body.GetProperty("list").EnumerateArray().ToList();
+    if (rows.Any(r => string.IsNullOrEmpty(r.GetProperty("S").GetString()) || string.IsNullOrEmpty(r.GetProperty("P").GetString())))
+        return Results.BadRequest("Each row needs S (selling point) and P (product)");
+    rows.ForEach(wholesale.Enqueue);
+    return Results.Ok(new { success = true });
+});
+app.MapGet("/stand-in/central/wholesale", () => wholesale);
 
 app.Run();
