@@ -6,7 +6,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.MonitorApi
     /// JSON body for the add-blad-monitoringu endpoint. The wire names are fixed by JsonProperty,
     /// so renaming a C# property does not change the payload.
     /// </summary>
-    public class BladMonitoringuRequest
+    public partial class BladMonitoringuRequest
     {
 
 

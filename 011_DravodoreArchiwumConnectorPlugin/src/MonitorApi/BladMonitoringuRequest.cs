@@ -7,7 +7,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.MonitorApi
 	/// nothing here validates them before sending. For example, a long list of missing parameters
 	/// could exceed the 4000 characters allowed for OpisBledu.
 	/// </summary>
-	public class BladMonitoringuRequest
+	public partial class BladMonitoringuRequest
 	{
 		/// <summary>
 		/// NIP identyfikujący klienta

@@ -268,6 +268,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.eArchiwumService
         }
         
         /// <remarks/>
+#if NETFRAMEWORK
         public eArchiwum_WS_PublicSoapClient(string endpointConfigurationName) : 
                 base(endpointConfigurationName) {
         }
@@ -283,6 +284,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.eArchiwumService
         }
         
         /// <remarks/>
+#endif
         public eArchiwum_WS_PublicSoapClient(System.ServiceModel.Channels.Binding binding, System.ServiceModel.EndpointAddress remoteAddress) : 
                 base(binding, remoteAddress) {
         }
