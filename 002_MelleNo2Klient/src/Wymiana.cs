@@ -127,11 +127,11 @@ public partial class Melleno2Klient
                 }, cancellationToken).ConfigureAwait(false), krok, bledy);
             }
         }
-        // Announced shipments go to fetching.
+        // Announced shipments go to fetching; their PDI stays INP until they are ready for use.
         var nowe = await _repository!.ListaPrzesylek(connection, idInstalacji, cancellationToken).ConfigureAwait(false);
         if (Sprawdz(nowe, "Lista nowych przesyłek", bledy))
             foreach (var idPrzesylki in nowe.Value)
-                Sprawdz(await _repository.PrzesylkiUstawStatus(connection, idPrzesylki, idInstalacji, STATUS_DO_POBRANIA, cancellationToken).ConfigureAwait(false), $"Przesyłka {idPrzesylki}", bledy);
+                Sprawdz(await _repository.PrzesylkiUstawStatus(connection, idPrzesylki, STATUS_DO_POBRANIA, cancellationToken).ConfigureAwait(false), $"Przesyłka {idPrzesylki}", bledy);
     }
 
     private async Task Przeterminuj(SqlConnection connection, string idInstalacji, List<string> bledy, CancellationToken cancellationToken)

@@ -58,8 +58,8 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
         {
             try
             {
-                // Package type defaults to "AKT". Only packages sent from now on and created up to
-                // now are requested, both bounds taken at call time.
+                // Package type defaults to "AKT". Only shipments valid now are requested (valid from
+                // up to now, valid to from now on), both bounds taken at call time.
                 var result = await Melleno2Klient.ListaPlikowTyped(
                     idPrzesylki: null,
                     plikNazwa: null,

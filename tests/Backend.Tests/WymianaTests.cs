@@ -8,7 +8,7 @@ namespace Backend.Tests;
 [Collection("Melleno2")]
 public class WymianaTests
 {
-    private static async Task<(string IdPrzesylki, string Folder)> Wyslij(string aplikacjaCel, int rozmiarPaczki)
+    private static async Task<(string IdPrzesylki, string Folder)> Wyslij(string aplikacjaCel, int rozmiarPaczki, DateTime? dataWykDo = null)
     {
         var instA = Sites.Zarejestruj("P001", "1234567890", Sites.AplikacjaA);
         var a = Sites.Klient("Melleno2", rozmiarPaczki);
@@ -18,7 +18,7 @@ public class WymianaTests
         var id = await a.DodajPrzesylkeTyped(new DodajPrzesylke
         {
             IdInstalacji = instA, TypPrzesylki = "AKT", IdAplikacjiZrodlo = Sites.AplikacjaA, IdAplikacjiCel = aplikacjaCel,
-            Nazwa = "Aktualizacja", DataWys = DateTime.Today, DataWykOd = DateTime.Today,
+            Nazwa = "Aktualizacja", DataWys = DateTime.Today, DataWykOd = DateTime.Today.AddDays(-3), DataWykDo = dataWykDo ?? DateTime.MinValue,
             Pliki = new DodajPrzesylkePliki { Plik = [new() { Nazwa = Path.Combine(folder, "opis.txt"), Typ = "TXT" }, new() { Nazwa = Path.Combine(folder, "duzy.bin"), Typ = "BIN" }] }
         });
         var wymiana = await a.Wymiana(instA);
@@ -58,6 +58,21 @@ public class WymianaTests
         Assert.Contains($"\"{instB}|", statusy);
         Assert.Contains("\"WYK\"", statusy);
         Assert.DoesNotContain("POB", statusy.Split(',').Where(s => s.Contains(instB)));
+    }
+
+    [Fact]
+    public async Task AnExpiredShipmentIsMarkedExpiredAndNotFetched()
+    {
+        var aplikacja = Guid.NewGuid().ToString("B").ToUpperInvariant();
+        var (idPrzesylki, _) = await Wyslij(aplikacja, 100_000, DateTime.Today.AddDays(-1));
+        var inst = Sites.Zarejestruj("P002", "9876543210", aplikacja);
+        var b = Sites.Klient("Melleno2_B");
+        Assert.True((await b.Wymiana(inst)).IsSuccess);
+        var przesylka = Assert.Single((await b.ListaPrzesylekTyped(idInstalacji: inst)).Value.Przesylki);
+        Assert.Equal(idPrzesylki, przesylka.IdPrzesylki);
+        Assert.Equal("PTR", przesylka.Status);
+        Assert.Empty((await b.ListaPlikowTyped(idPrzesylki: idPrzesylki)).Value.Pliki);
+        Assert.Contains($"\"{inst}|", await Repo.Get("http://127.0.0.1:8095/stand-in/melleno2/statusy"));
     }
 
     [Fact]
