@@ -1,4 +1,3 @@
-using System.Data.SqlClient;
 using FensaRio;
 using FensaRio.Model;
 using MelleNo2Klient;
@@ -116,11 +115,7 @@ public class Melleno2KlientTests
         var klient = Sites.Klient("Melleno2");
         var id = Sites.Zarejestruj("P001", "1234567890", Sites.AplikacjaA);
         var idPrzesylki = (await klient.DodajPrzesylkeTyped(new DodajPrzesylke { IdInstalacji = id, Nazwa = "Status", DataWys = DateTime.Today })).Value;
-        await using (var connection = new SqlConnection(Sites.ConnectionString("Melleno2")))
-        {
-            await connection.OpenAsync();
-            await new SqlCommand($"INSERT INTO pdi VALUES ('{idPrzesylki}', '{id}', 'DOW')", connection).ExecuteNonQueryAsync();
-        }
+        await Sites.Sql("Melleno2", "INSERT INTO pdi VALUES (@p0, @p1, 'DOW')", idPrzesylki, id);
         Assert.True((await klient.StatusPrzesylki(idPrzesylki, id, "WYK")).IsSuccess);
         var przesylka = Assert.Single((await klient.ListaPrzesylekTyped(idInstalacji: id, status: "WYK")).Value.Przesylki);
         Assert.Equal(idPrzesylki, przesylka.IdPrzesylki);

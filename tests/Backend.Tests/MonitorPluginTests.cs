@@ -14,9 +14,9 @@ public class MonitorPluginTests
     private static async Task Konfig(string adres = "http://127.0.0.1:5108/ws/eArchiwum_WS_Public.asmx", string login = "earchiwum", bool zBaza = true)
     {
         await VarastoPluginsTests.Sql("DELETE FROM KONFIG");
-        await VarastoPluginsTests.Sql($@"INSERT INTO KONFIG VALUES ('EARCHIWUM_PARAM_WS_ADRES', '{adres}'), ('EARCHIWUM_PARAM_WS_LOGIN', '{login}'),
+        await VarastoPluginsTests.Sql(@"INSERT INTO KONFIG VALUES ('EARCHIWUM_PARAM_WS_ADRES', @p0), ('EARCHIWUM_PARAM_WS_LOGIN', @p1),
             ('EARCHIWUM_PARAM_WS_HASLO', 'earchiwum-pass'), ('EARCHIWUM_PARAM_WS_SERWER', 'srv'), ('EARCHIWUM_PARAM_WS_FIRMA_KONTEKSTOWA_ID', '7'),
-            ('HURT_NIP', '1234567890'), ('HURT_ID_INSTALACJI', '3f2a0000-1111-2222-3333-444444444444'), ('HURT_PS_ID', 'PS-{login}')");
+            ('HURT_NIP', '1234567890'), ('HURT_ID_INSTALACJI', '3f2a0000-1111-2222-3333-444444444444'), ('HURT_PS_ID', @p2)", adres, login, "PS-" + login);
         if (zBaza)
             await VarastoPluginsTests.Sql("INSERT INTO KONFIG VALUES ('EARCHIWUM_PARAM_WS_BAZA', 'EA')");
     }

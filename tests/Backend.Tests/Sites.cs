@@ -22,6 +22,17 @@ public static class Sites
             .WithParameters(new Melleno2KlientParameters { ConnectionString = ConnectionString(database), RozmiarPaczki = rozmiarPaczki })
             .Build();
 
+    /// <summary>Runs SQL on a database with its values as parameters @p0, @p1, ...; returns the first value read.</summary>
+    public static async Task<object> Sql(string database, string sql, params object[] values)
+    {
+        await using var connection = new System.Data.SqlClient.SqlConnection(ConnectionString(database));
+        await connection.OpenAsync();
+        var command = new System.Data.SqlClient.SqlCommand(sql, connection);
+        for (var i = 0; i < values.Length; i++)
+            command.Parameters.AddWithValue("@p" + i, values[i] ?? DBNull.Value);
+        return await command.ExecuteScalarAsync();
+    }
+
     /// <summary>Registers a new installation of the point and application with the stand-in.</summary>
     public static string Zarejestruj(string punkt, string nip, string aplikacja)
     {

@@ -1,4 +1,3 @@
-using System.Data.SqlClient;
 using System.Text.Json;
 using VarastoHost;
 
@@ -10,12 +9,7 @@ public class VarastoPluginsTests
     public const string Db = "Data Source=127.0.0.1;Initial Catalog=VarastoHost;User ID=melleno;Password=melleno-db";
     private const string Wholesale = "Dravodor.VarastoStore.SendWholesalePlugin.SendWholesalePlugin";
 
-    public static async Task<object> Sql(string sql)
-    {
-        await using var connection = new SqlConnection(Db);
-        await connection.OpenAsync();
-        return await new SqlCommand(sql, connection).ExecuteScalarAsync();
-    }
+    public static Task<object> Sql(string sql, params object[] values) => Sites.Sql("VarastoHost", sql, values);
 
     private static Task<bool> Run(string plugin, params string[] values) =>
         Program.Run(Program.Create(plugin, new ConsoleVarastoHost("dev")), Db, values);
@@ -27,8 +21,8 @@ public class VarastoPluginsTests
         var ts = new List<long>();
         for (var i = 0; i < rows; i++)
         {
-            await Sql($"INSERT INTO STAN_MAG (ID_PS, ID_TOWARU, ILOSC, KOD_KRESKOWY, SYMBOL_JED) VALUES ('{ps}', 'T{i}', {i}.5, {(i % 2 == 0 ? $"'590{i}'" : "NULL")}, 'szt')");
-            ts.Add(Convert.ToInt64(await Sql($"SELECT TS FROM STAN_MAG WHERE ID_PS = '{ps}' AND ID_TOWARU = 'T{i}'")));
+            await Sql("INSERT INTO STAN_MAG (ID_PS, ID_TOWARU, ILOSC, KOD_KRESKOWY, SYMBOL_JED) VALUES (@p0, @p1, @p2, @p3, 'szt')", ps, $"T{i}", i + 0.5m, i % 2 == 0 ? $"590{i}" : null);
+            ts.Add(Convert.ToInt64(await Sql("SELECT TS FROM STAN_MAG WHERE ID_PS = @p0 AND ID_TOWARU = @p1", ps, $"T{i}")));
         }
         return (ps, ts);
     }
@@ -60,7 +54,7 @@ public class VarastoPluginsTests
 
         Assert.True(await Run(Wholesale, "NumberOfRecords=2", "InstanceName=A"));
         Assert.Equal(5, (await Central(ps)).Count);
-        await Sql($"UPDATE STAN_MAG SET ILOSC = 99 WHERE ID_PS = '{ps}' AND ID_TOWARU = 'T1'");
+        await Sql("UPDATE STAN_MAG SET ILOSC = 99 WHERE ID_PS = @p0 AND ID_TOWARU = 'T1'", ps);
         Assert.True(await Run(Wholesale, "NumberOfRecords=2", "InstanceName=A"));
         Assert.Equal(99m, (await Central(ps)).Last().GetProperty("Q").GetDecimal());
     }
@@ -99,9 +93,9 @@ public class VarastoPluginsTests
     public async Task ThePosProductBaseIsBuiltAlwaysOrOnDemand()
     {
         var towar = "T-" + Guid.NewGuid().ToString("N")[..8];
-        await Sql($"INSERT INTO TOWARY (ID_TOWARU, NAZWA, CENA, KOD_KRESKOWY) VALUES ('{towar}', 'Ser żółty', 21.90, '5900001')");
+        await Sql("INSERT INTO TOWARY (ID_TOWARU, NAZWA, CENA, KOD_KRESKOWY) VALUES (@p0, 'Ser żółty', 21.90, '5900001')", towar);
         Assert.True(await Run("Dravodor.VarastoStore.POSGenerateBTPlugins.POSGenerateBTOnDemandPlugin", "IdPsPos=POS1"));
-        Assert.Equal("Ser żółty", await Sql($"SELECT NAZWA FROM POS_EKSPORT_BT WHERE ID_PS_POS = 'POS1' AND ID_TOWARU = '{towar}'"));
+        Assert.Equal("Ser żółty", await Sql("SELECT NAZWA FROM POS_EKSPORT_BT WHERE ID_PS_POS = 'POS1' AND ID_TOWARU = @p0", towar));
         var eksport = await Sql("SELECT MAX(DATA_EKSPORTU) FROM POS_EKSPORT_BT");
 
         // Nothing changed since: on demand does nothing and succeeds.

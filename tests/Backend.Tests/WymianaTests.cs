@@ -87,14 +87,18 @@ public class WymianaTests
         var wymiana = await Sites.Klient("Melleno2_B").Wymiana(instC);
         Assert.True(wymiana.IsFailure);
         Assert.Contains("Niezgodna suma kontrolna CRC", wymiana.Error.Description);
-        await using var connection = new SqlConnection(Sites.ConnectionString("Melleno2_B"));
-        await connection.OpenAsync();
         var statusy = new List<string>();
-        using (var reader = await new SqlCommand($"SELECT status FROM paczki WHERE id_przesylki = '{idPrzesylki}' ORDER BY sciezka", connection).ExecuteReaderAsync())
+        await using (var connection = new SqlConnection(Sites.ConnectionString("Melleno2_B")))
+        {
+            await connection.OpenAsync();
+            var command = new SqlCommand("SELECT status FROM paczki WHERE id_przesylki = @p0 ORDER BY sciezka", connection);
+            command.Parameters.AddWithValue("@p0", idPrzesylki);
+            using var reader = await command.ExecuteReaderAsync();
             while (await reader.ReadAsync())
                 statusy.Add(reader.GetString(0));
+        }
         Assert.Equal(["INP", "POB"], statusy);
-        Assert.Equal("WPP", (string)await new SqlCommand($"SELECT status FROM przesylki WHERE id_przesylki = '{idPrzesylki}'", connection).ExecuteScalarAsync());
+        Assert.Equal("WPP", await Sites.Sql("Melleno2_B", "SELECT status FROM przesylki WHERE id_przesylki = @p0", idPrzesylki));
     }
 
     [Fact]
@@ -102,13 +106,10 @@ public class WymianaTests
     {
         var instD = Sites.Zarejestruj("P002", "9876543210", Guid.NewGuid().ToString("B"));
         var idPrzesylki = Guid.NewGuid().ToString("B");
-        await using (var connection = new SqlConnection(Sites.ConnectionString("Melleno2_B")))
-        {
-            await connection.OpenAsync();
-            await new SqlCommand($"INSERT INTO przesylki (id_przesylki, kierunek, status, ilosc_czesci) VALUES ('{idPrzesylki}', 'O', 'WPP', 1)", connection).ExecuteNonQueryAsync();
-            await new SqlCommand($"INSERT INTO pdi VALUES ('{idPrzesylki}', '{instD}', 'WPP')", connection).ExecuteNonQueryAsync();
-            await new SqlCommand($"INSERT INTO paczki (id_paczki, id_przesylki, sciezka, uzytkownik, haslo, crc, status, id_instalacji) VALUES ('{Guid.NewGuid():B}', '{idPrzesylki}', 'ftp://127.0.0.1/melleno/x.part', 'melleno', 'zle-haslo', '0', 'INP', '{instD}')", connection).ExecuteNonQueryAsync();
-        }
+        await Sites.Sql("Melleno2_B", "INSERT INTO przesylki (id_przesylki, kierunek, status, ilosc_czesci) VALUES (@p0, 'O', 'WPP', 1)", idPrzesylki);
+        await Sites.Sql("Melleno2_B", "INSERT INTO pdi VALUES (@p0, @p1, 'WPP')", idPrzesylki, instD);
+        await Sites.Sql("Melleno2_B", @"INSERT INTO paczki (id_paczki, id_przesylki, sciezka, uzytkownik, haslo, crc, status, id_instalacji)
+            VALUES (@p0, @p1, 'ftp://127.0.0.1/melleno/x.part', 'melleno', 'zle-haslo', '0', 'INP', @p2)", Guid.NewGuid().ToString("B"), idPrzesylki, instD);
         var odmowa = await Sites.Klient("Melleno2_B").Wymiana(instD);
         Assert.True(odmowa.IsFailure);
         Assert.Contains("Pobieranie paczki", odmowa.Error.Description);
