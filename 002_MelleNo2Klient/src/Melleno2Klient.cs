@@ -1,4 +1,5 @@
 using System.Data.SqlClient;
+using System.Text;
 using System.Xml.Serialization;
 using FensaRio;
 using FensaRio.Model;
@@ -147,7 +148,7 @@ public partial class Melleno2Klient : IMelleno2Klient
             dataWykDoKoniec, dataWpisuPoczatek, dataWpisuKoniec, status, idInstalacji, cancellationToken).ConfigureAwait(false);
         if (!xml.IsSuccess)
             return new Result<ListaPrzesylek>(false, xml.Error) { IsException = xml.IsException };
-        var lista = Deserialize<ListaPrzesylek>(xml.Value);
+        var lista = XmlUtils.Deserialize<ListaPrzesylek>(xml.Value, Encoding.UTF8);
         lista.Przesylki ??= [];
         return Result<ListaPrzesylek>.Success(lista);
     }
@@ -202,7 +203,7 @@ public partial class Melleno2Klient : IMelleno2Klient
             cancellationToken).ConfigureAwait(false);
         if (!xml.IsSuccess)
             return new Result<ListaPlikowSzczegoly>(false, xml.Error) { IsException = xml.IsException };
-        var lista = Deserialize<ListaPlikowSzczegoly>(xml.Value);
+        var lista = XmlUtils.Deserialize<ListaPlikowSzczegoly>(xml.Value, Encoding.UTF8);
         lista.Pliki ??= [];
         return Result<ListaPlikowSzczegoly>.Success(lista);
     }
@@ -288,7 +289,7 @@ public partial class Melleno2Klient : IMelleno2Klient
         DodajPrzesylke dodajPrzesylke;
         try
         {
-            dodajPrzesylke = Deserialize<DodajPrzesylke>(xml);
+            dodajPrzesylke = XmlUtils.Deserialize<DodajPrzesylke>(xml, Encoding.UTF8);
         }
         catch (Exception ex)
         {
@@ -330,7 +331,7 @@ public partial class Melleno2Klient : IMelleno2Klient
                     IdTypu = przesylka.IdTypuPrzesylki,
                     Typ = pliki[i].Typ,
                     Kolejnosc = i + 1,
-                    CRC = Crc(File.ReadAllBytes(pliki[i].Nazwa)),
+                    CRC = Crc(await FileTools.ReadAllBytesAsync(pliki[i].Nazwa, cancellationToken).ConfigureAwait(false)),
                     Wersja = dodajPrzesylke.Wersja,
                     Data = File.GetLastWriteTime(pliki[i].Nazwa)
                 };
@@ -366,19 +367,13 @@ public partial class Melleno2Klient : IMelleno2Klient
             aes.Key = klucz.data;
             var odszyfrowane = aes.DecryptEcb(zaszyfrowane, System.Security.Cryptography.PaddingMode.None);
             var xml = System.Text.Encoding.UTF8.GetString(odszyfrowane).TrimEnd('\0');
-            return new LicencjaResult(true, Deserialize<Licencja>(xml), null);
+            return new LicencjaResult(true, XmlUtils.Deserialize<Licencja>(xml, Encoding.UTF8), null);
         }
         catch (Exception ex)
         {
             _logger.LogError(ex, $"Błąd {nameof(OdszyfrujLicencje)}");
             return new LicencjaResult(false, null!, $"Nie można odszyfrować licencji: {ex.Message}");
         }
-    }
-
-    private static T Deserialize<T>(string xml)
-    {
-        using var reader = new StringReader(xml);
-        return (T)new XmlSerializer(typeof(T)).Deserialize(reader)!;
     }
 
     private static string Serialize<T>(T value)

@@ -1,9 +1,11 @@
 using System.Data.SqlClient;
 using System.Diagnostics;
+using System.Text;
 using FensaRio;
 using FensaRio.Model;
 using MelleNo2Klient.Ftp;
 using MelleNo2Klient.Model;
+using Melleno2WebServiceGateway.Contracts;
 using Melleno2WebServiceGateway.MellenoModel;
 using Microsoft.Extensions.Logging;
 
@@ -84,7 +86,7 @@ public partial class Melleno2Klient
         var lista = Wynik(await _gateway!.ListaPlikow(idInstalacji, string.Empty).ConfigureAwait(false), nameof(_gateway.ListaPlikow));
         if (!Sprawdz(lista, nameof(_gateway.ListaPlikow), bledy) || string.IsNullOrWhiteSpace(lista.Value))
             return;
-        foreach (var paczka in Deserialize<Paczki>(lista.Value).Paczka ?? [])
+        foreach (var paczka in XmlUtils.Deserialize<Paczki>(lista.Value, Encoding.UTF8).Paczka ?? [])
         {
             var przesylka = new Przesylka
             {
@@ -166,7 +168,7 @@ public partial class Melleno2Klient
                 if (!Sprawdz(await ftp.DownloadFileAsync(new FtpOperation(plik, Uri.UnescapeDataString(adres.AbsolutePath), adres.Host,
                         paczka.FtpUzytkownik, paczka.FtpHaslo), cancellationToken).ConfigureAwait(false), krok, bledy))
                     continue;
-                if (!string.Equals(Crc(await File.ReadAllBytesAsync(plik, cancellationToken).ConfigureAwait(false)), paczka.CRC, StringComparison.OrdinalIgnoreCase))
+                if (!string.Equals(Crc(await FileTools.ReadAllBytesAsync(plik, cancellationToken).ConfigureAwait(false)), paczka.CRC, StringComparison.OrdinalIgnoreCase))
                 {
                     File.Delete(plik);
                     Sprawdz(Result.Failure(new Error(krok, "Niezgodna suma kontrolna CRC")), krok, bledy);
@@ -210,10 +212,10 @@ public partial class Melleno2Klient
                 continue;
             }
             var zapisane = true;
-            foreach (var plik in Deserialize<ListaPlikow>(xml).Pliki ?? [])
+            foreach (var plik in XmlUtils.Deserialize<ListaPlikow>(xml, Encoding.UTF8).Pliki ?? [])
             {
                 var sciezka = Path.Combine(folder, Path.GetRandomFileName());
-                await File.WriteAllBytesAsync(sciezka, plik.Content ?? [], cancellationToken).ConfigureAwait(false);
+                await FileTools.WriteAllBytesAsync(sciezka, plik.Content ?? [], cancellationToken).ConfigureAwait(false);
                 plik.IdPrzesylki = przesylka.IdPrzesylki;
                 zapisane &= Sprawdz(await _repository.PlikiDodaj(connection, plik, sciezka, cancellationToken).ConfigureAwait(false), krok, bledy);
             }
@@ -248,7 +250,7 @@ public partial class Melleno2Klient
         var adres = Wynik(await _gateway!.AdresFTP(idInstalacji).ConfigureAwait(false), nameof(_gateway.AdresFTP));
         if (!Sprawdz(adres, nameof(_gateway.AdresFTP), bledy))
             return;
-        var ftpDane = Deserialize<DaneFTP>(adres.Value);
+        var ftpDane = XmlUtils.Deserialize<DaneFTP>(adres.Value, Encoding.UTF8);
         foreach (var przesylka in doWyslania.Value.Przesylki)
         {
             var krok = $"Wysyłanie przesyłki {przesylka.IdPrzesylki}";
@@ -282,7 +284,7 @@ public partial class Melleno2Klient
                 Sprawdz(Result.Failure(new Error(krok, "Nie można spakować przesyłki")), krok, bledy);
                 continue;
             }
-            var dane = await File.ReadAllBytesAsync(zip, cancellationToken).ConfigureAwait(false);
+            var dane = await FileTools.ReadAllBytesAsync(zip, cancellationToken).ConfigureAwait(false);
             var rozmiarPaczki = _parameters?.RozmiarPaczki > 0 ? _parameters.RozmiarPaczki : new Melleno2KlientParameters().RozmiarPaczki;
             var iloscPaczek = Math.Max(1, (dane.Length + rozmiarPaczki - 1) / rozmiarPaczki);
             var zapowiedz = new List<PaczkiPaczka>();
@@ -291,7 +293,7 @@ public partial class Melleno2Klient
                 var czesc = dane.Skip(i * rozmiarPaczki).Take(rozmiarPaczki).ToArray();
                 var nazwa = $"{przesylka.IdPrzesylki.Trim('{', '}')}_{i + 1:D3}.part";
                 var lokalnie = Path.Combine(folder, nazwa);
-                await File.WriteAllBytesAsync(lokalnie, czesc, cancellationToken).ConfigureAwait(false);
+                await FileTools.WriteAllBytesAsync(lokalnie, czesc, cancellationToken).ConfigureAwait(false);
                 var zdalnie = $"{ftpDane.Path?.TrimEnd('/')}/{nazwa}";
                 if (!Sprawdz(await ftp.UploadFileAsync(new FtpOperation(lokalnie, zdalnie, ftpDane.Host, ftpDane.User, ftpDane.Pass), cancellationToken).ConfigureAwait(false), krok, bledy))
                     break;

@@ -24,7 +24,7 @@ namespace System.ServiceProcess
         public TimeoutException(string message) : base(message) { }
     }
 
-    public class ServiceController : IDisposable
+    public class ServiceController
     {
         public static string Folder =>
             Environment.GetEnvironmentVariable("STANDIN_SERVICES_DIR") is string dir && dir.Length > 0
@@ -64,7 +64,5 @@ namespace System.ServiceProcess
                 Thread.Sleep(250);
             }
         }
-
-        public void Dispose() { }
     }
 }

@@ -67,7 +67,6 @@ namespace Microsoft.Win32.TaskScheduler
             if (!File.Exists(file) && createType == TaskCreation.Update)
                 throw new FileNotFoundException($"Task {path} does not exist.");
             definition.Principal.UserId = userId ?? definition.Principal.UserId;
-            definition.Principal.LogonType = logonType;
             Directory.CreateDirectory(directory);
             using (var stream = File.Create(file))
                 new XmlSerializer(typeof(Task)).Serialize(stream, task);
@@ -129,7 +128,6 @@ namespace Microsoft.Win32.TaskScheduler
     public class TaskPrincipal
     {
         public string UserId { get; set; }
-        public TaskLogonType LogonType { get; set; }
     }
 
     public class TaskSettings
