@@ -117,15 +117,14 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 			// MonitorAPI access parameters
 			var url = GetParameterValue<string>(parameters, "ApiUrl", null);
 			var key = GetEncryptedParameter(parameters, "ApiKey");
-			var httpClient = MonitorApiHelper.CreateNewClient(url, key);
+			using var httpClient = MonitorApiHelper.CreateNewClient(url, key);
 			var apiHelper = new MonitorApiHelper(Host, this);
 
 			var hurtParameters = await getHurtParametersPipeline.ExecuteAsync(async token =>
 			{
-				// The lambda passes the outer cancellationToken, not the pipeline's token, so the
-				// 60 s pipeline timeout does not reach the call itself. The 60 goes to the
-				// service.
-				return await hurtService.GetHurtParametersAsync(60, cancellationToken);
+				// The pipeline's token carries the 60 s pipeline timeout to the call itself. The 60
+				// goes to the service.
+				return await hurtService.GetHurtParametersAsync(60, token);
 			}, cancellationToken);
 
 			// A null result after all retries also fails this check. In that case a single entry
@@ -146,8 +145,10 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 			var methodVersion = GetParameterValue(parameters, "MethodVersion", 0);
 			var report = await getReportFromWebServicePipeline.ExecuteAsync(async token =>
 			{
-				return await eArchiwumWebServiceHelper.GetReportForMonitorApi(wsClient, GetParametryLogowania(hurtParameters), timestamp, methodVersion, cancellationToken).ConfigureAwait(false);
+				return await eArchiwumWebServiceHelper.GetReportForMonitorApi(wsClient, GetParametryLogowania(hurtParameters), timestamp, methodVersion, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
+			// The run owns the web service client, so it is released once the report is in.
+			wsClient.Abort();
 
 			if (!report.Success)
 			{
@@ -162,7 +163,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 
 			var result = await sendToApiPolicy.ExecuteAsync(async token =>
 			{
-				return await apiHelper.SendReportXml(httpClient, report.Xml, cancellationToken).ConfigureAwait(false);
+				return await apiHelper.SendReportXml(httpClient, report.Xml, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
 			LogInfo("Wyslano XML do MonitorAPI");
 
@@ -191,7 +192,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 		{
 			var hurtInfo = await getHurtInfoPipeline.ExecuteAsync(async token =>
 			{
-				return await hurtService.GetHurtInfoAsync(30, cancellationToken).ConfigureAwait(false);
+				return await hurtService.GetHurtInfoAsync(30, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
 
 			if (hurtInfo == null)
@@ -210,7 +211,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 			};
 			await sendToApiPolicy.ExecuteAsync(async token =>
 			{
-				return await apiHelper.SendErrorInfo(httpClient, errorRequest, cancellationToken).ConfigureAwait(false);
+				return await apiHelper.SendErrorInfo(httpClient, errorRequest, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
 		}
 
@@ -221,7 +222,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 		{
 			var hurtInfo = await getHurtInfoPipeline.ExecuteAsync(async token =>
 			{
-				return await hurtService.GetHurtInfoAsync(30, cancellationToken).ConfigureAwait(false);
+				return await hurtService.GetHurtInfoAsync(30, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
 
 			if (hurtInfo == null)
@@ -240,7 +241,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 			};
 			await sendToApiPolicy.ExecuteAsync(async token =>
 			{
-				return await apiHelper.SendErrorInfo(httpClient, errorRequest, cancellationToken).ConfigureAwait(false);
+				return await apiHelper.SendErrorInfo(httpClient, errorRequest, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
 		}
 

@@ -1,4 +1,5 @@
 using System.Text.Json;
+using Dravodor.eArchiwum.ConnectorPlugins.Monitor.eArchiwum;
 using VarastoHost;
 
 namespace Backend.Tests;
@@ -100,5 +101,13 @@ public class MonitorPluginTests
         Assert.Contains("Nieprawidłowy login lub hasło", blad.GetProperty("OpisBledu").GetString());
         Assert.Equal("PS-obcy", blad.GetProperty("PsId").GetString());
         Assert.False(File.Exists("Timestamp/ts_MonitorReport.txt"));
+    }
+
+    [Fact]
+    public void AnHttpsAddressGetsAClientWithTransportSecurity()
+    {
+        var client = EArchiwumWebServiceHelper.CreateNewClient("https://127.0.0.1:5108/ws/eArchiwum_WS_Public.asmx");
+        client.Open();
+        client.Abort();
     }
 }

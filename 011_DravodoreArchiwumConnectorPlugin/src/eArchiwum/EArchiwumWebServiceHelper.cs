@@ -34,14 +34,14 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.eArchiwum
         /// <returns>Returns new client.</returns>
         public static eArchiwum_WS_PublicSoapClient CreateNewClient(string eArchiwumServiceUrl)
         {
-            // With security mode None the binding accepts only http addresses, so an https URL is
-            // rejected when the client is used.
+            // An https address gets transport security; security mode None accepts only http
+            // addresses.
             var binding =
                new System.ServiceModel.BasicHttpBinding
                {
                    Security = 
                    {
-                        Mode = BasicHttpSecurityMode.None
+                        Mode = eArchiwumServiceUrl.StartsWith("https:", StringComparison.OrdinalIgnoreCase) ? BasicHttpSecurityMode.Transport : BasicHttpSecurityMode.None
                    }
                };
 
@@ -68,7 +68,8 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.eArchiwum
             try
             {
                 // Credentials travel in the SOAP header and the request XML in the body.
-                var response = await client.PublicWykonajAsync(parametryLogowania, request);
+                // The generated call takes no token, so cancellation stops the wait for its reply.
+                var response = await client.PublicWykonajAsync(parametryLogowania, request).WaitAsync(cancellationToken);
 
                 // An empty or whitespace-only reply counts as a failure, not as an empty report.
                 if (!string.IsNullOrWhiteSpace(response.PublicWykonajResult))
