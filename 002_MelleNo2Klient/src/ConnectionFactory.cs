@@ -23,7 +23,17 @@ namespace MelleNo2Klient
             var connection = new SqlConnection(_connectionString);
             // ConfigureAwait(false) keeps the continuation off any captured synchronization
             // context, so blocking callers do not deadlock.
-            await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
+            try
+            {
+                await connection.OpenAsync(cancellationToken).ConfigureAwait(false);
+            }
+            catch
+            {
+                // A connection that failed to open is never handed to the caller, so it is
+                // released here.
+                connection.Dispose();
+                throw;
+            }
             return connection;
         }
     }

@@ -365,9 +365,10 @@ namespace MelleNo2Klient
                             string nazwa = reader.SafeGetString(reader.GetOrdinal("NAZWA"));
                             DateTime date = reader.SafeGetDateTime(reader.GetOrdinal("DATA_PLIKU"));
                             var ordinal = reader.GetOrdinal("PLIK");
-                            // The file name comes from the database. An existing file at that path
-                            // is handled by the zapisPliku callback, not here.
-                            string outputPath = Path.Combine(sciezka, nazwa);
+                            // The file name comes from the database; only its last segment is used,
+                            // so the file stays in sciezka. An existing file at that path is
+                            // handled by the zapisPliku callback, not here.
+                            string outputPath = Path.Combine(sciezka, Path.GetFileName(nazwa));
                             if (!await reader.IsDBNullAsync(ordinal, cancellationToken).ConfigureAwait(false))
                             {
                                 // The stream is valid only while the reader stays on this row.

@@ -21,7 +21,6 @@ internal static class NetFrameworkExtensions
 
     public static Task FlushAsync(this TextWriter textWriter, CancellationToken cancellationToken = default)
     {
-        textWriter.FlushAsync();
-        return Task.CompletedTask;
+        return textWriter.FlushAsync();
     }
 }

@@ -150,24 +150,24 @@ internal static class ZLib
                         Directory.CreateDirectory(dirPath);
                     }
 
-                    // Content is decoded as text and re-encoded with the reader's detected
-                    // encoding.
-                    using (StreamReader streamReader = new (zipStream))
-                    using (StreamWriter streamWriter = new (filePath, false, streamReader.CurrentEncoding))
+                    // The entry's bytes are written unchanged; only the returned content is
+                    // decoded as text.
+                    using (MemoryStream memoryStream = new ())
                     {
-                        var content = streamReader.ReadToEnd();
-                        streamWriter.Write(content);
+                        zipStream.CopyTo(memoryStream);
+                        File.WriteAllBytes(filePath, memoryStream.ToArray());
+                        memoryStream.Position = 0;
+                        using StreamReader streamReader = new (memoryStream);
                         // The return value holds only the last extracted file's content.
-                        result = content;
+                        result = streamReader.ReadToEnd();
                     }
                 }
             }
         }
         catch (Exception)
         {
-            // Any failure returns the content of the last file extracted so far, or an empty
-            // string.
-            return result;
+            // Any failure returns an empty string, which callers treat as a failed extraction.
+            return string.Empty;
         }
 
         return result;
@@ -176,7 +176,7 @@ internal static class ZLib
     /// <summary>
     /// Read content of file fileName from zip package
     /// </summary>
-    public static string Unzip(string zipName, string fileName)
+    public static string? Unzip(string zipName, string fileName)
     {
         string result = string.Empty;
 
@@ -190,7 +190,7 @@ internal static class ZLib
             };
 
             // A missing entry returns an empty string, which callers cannot tell apart from an
-            // empty file or a failure.
+            // empty file; a failure returns null.
             ZipEntry? entry = zipFile.GetEntry(fileName);
             if (entry != null)
             {
@@ -202,7 +202,7 @@ internal static class ZLib
         }
         catch (Exception)
         {
-            return result;
+            return null;
         }
         return result;
     }

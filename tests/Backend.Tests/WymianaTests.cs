@@ -2,6 +2,7 @@ using System.Data.SqlClient;
 using FensaRio;
 using FensaRio.Model;
 using MelleNo2Klient;
+using MelleNo2Klient.Ftp;
 
 namespace Backend.Tests;
 
@@ -120,5 +121,46 @@ public class WymianaTests
         var brak = await bezUslugi.Wymiana(instD);
         Assert.True(brak.IsFailure);
         Assert.Contains("ListaPlikow: Błąd komunikacji z WebService", brak.Error.Description);
+    }
+
+    [Fact]
+    public async Task ConcurrentTransfersThroughOneFtpServiceAllArriveWhole()
+    {
+        var folder = Directory.CreateTempSubdirectory("ftp").FullName;
+        var pliki = Enumerable.Range(0, 6).Select(i => Path.Combine(folder, $"{Guid.NewGuid()}.part")).ToList();
+        pliki.ForEach(p => File.WriteAllBytes(p, System.Security.Cryptography.RandomNumberGenerator.GetBytes(300_000)));
+        await using var ftp = new FtpService(null!);
+        var wyslane = await Task.WhenAll(pliki.Select(p => ftp.UploadFileAsync(new FtpOperation(p, "/melleno/" + Path.GetFileName(p), "127.0.0.1", "melleno", "melleno-ftp"))));
+        Assert.All(wyslane, w => Assert.True(w.IsSuccess, w.Error?.Description));
+        var pobrane = await Task.WhenAll(pliki.Select(p => ftp.DownloadFileAsync(new FtpOperation(p + ".pobrany", "/melleno/" + Path.GetFileName(p), "127.0.0.1", "melleno", "melleno-ftp"))));
+        Assert.All(pobrane, w => Assert.True(w.IsSuccess, w.Error?.Description));
+        pliki.ForEach(p => Assert.Equal(File.ReadAllBytes(p), File.ReadAllBytes(p + ".pobrany")));
+    }
+
+    [Fact]
+    public void AZippedBinaryFileIsExtractedByteForByte()
+    {
+        var folder = Directory.CreateTempSubdirectory("zip").FullName;
+        var bajty = Enumerable.Range(0, 4096).Select(i => (byte)(i * 7)).ToArray();
+        Directory.CreateDirectory(Path.Combine(folder, "pliki"));
+        File.WriteAllBytes(Path.Combine(folder, "pliki", "obraz.bin"), bajty);
+        Assert.True(ZLib.ZipFolder(Path.Combine(folder, "pliki"), Path.Combine(folder, "p.zip")));
+        Assert.NotEmpty(ZLib.UnzipAll(Path.Combine(folder, "p.zip"), Path.Combine(folder, "out")));
+        Assert.Equal(bajty, File.ReadAllBytes(Path.Combine(folder, "out", "obraz.bin")));
+    }
+
+    [Fact]
+    public async Task AStoredFileNameWithFoldersIsSavedInsideTheTargetFolder()
+    {
+        var aplikacja = Guid.NewGuid().ToString("B").ToUpperInvariant();
+        var (idPrzesylki, _) = await Wyslij(aplikacja, 100_000);
+        var a = Sites.Klient("Melleno2");
+        var plik = (await a.ListaPlikowTyped(idPrzesylki: idPrzesylki)).Value.Pliki[0];
+        await Sites.Sql("Melleno2", "UPDATE pliki SET nazwa = @p0 WHERE id_pliku = @p1", "../poza.txt", plik.IdPliku);
+        var cel = Path.Combine(Directory.CreateTempSubdirectory("zapis").FullName, "cel");
+        Directory.CreateDirectory(cel);
+        Assert.True((await a.ZapiszPlik(plik.IdPliku, cel)).IsSuccess);
+        Assert.True(File.Exists(Path.Combine(cel, "poza.txt")));
+        Assert.False(File.Exists(Path.Combine(cel, "..", "poza.txt")));
     }
 }

@@ -13,6 +13,10 @@ internal class FtpService : IAsyncDisposable
     // a pool to store connected ftp clients as cached items dedicated for a FTP host, with cache also used while multithreading
     private readonly ConcurrentDictionary<FtpConfig, AsyncFtpClient> _cacheFtpClient = new();
 
+    // A cached client runs one transfer at a time, so transfers through this service wait for
+    // each other.
+    private readonly SemaphoreSlim _transferLock = new(1, 1);
+
     private readonly ILogger _logger;
 
     internal FtpService(ILogger logger)
@@ -33,12 +37,9 @@ internal class FtpService : IAsyncDisposable
 
         FtpConfig ftpConfig = new(ftpOperation.FtpHost, ftpOperation.FtpUser, ftpOperation.FtpPass);
 
-        if (!_cacheFtpClient.TryGetValue(ftpConfig, out AsyncFtpClient? client))
-        {
-            client = new AsyncFtpClient(ftpConfig.Host, ftpConfig.User, ftpConfig.Pass);
-            // TryAdd fails if another thread added the same key first.
-            _cacheFtpClient.TryAdd(ftpConfig, client);
-        }
+        // GetOrAdd hands every thread the client that was cached, so no connected client is left
+        // outside the cache.
+        AsyncFtpClient client = _cacheFtpClient.GetOrAdd(ftpConfig, config => new AsyncFtpClient(config.Host, config.User, config.Pass));
 
         if (!client.IsConnected)
         {
@@ -56,6 +57,7 @@ internal class FtpService : IAsyncDisposable
     /// </returns>
     public async Task<Result> DownloadFileAsync(FtpOperation ftpOperation, CancellationToken cancellationToken = default)
     {
+        await _transferLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
             AsyncFtpClient client = await GetClientFromCache(ftpOperation, cancellationToken).ConfigureAwait(false);
@@ -109,6 +111,10 @@ internal class FtpService : IAsyncDisposable
                 )
             );
         }
+        finally
+        {
+            _transferLock.Release();
+        }
     }
 
     /// <summary>
@@ -119,6 +125,7 @@ internal class FtpService : IAsyncDisposable
     /// </returns>
     public async Task<Result> UploadFileAsync(FtpOperation ftpOperation, CancellationToken cancellationToken = default)
     {
+        await _transferLock.WaitAsync(cancellationToken).ConfigureAwait(false);
         try
         {
             AsyncFtpClient client = await GetClientFromCache(ftpOperation, cancellationToken).ConfigureAwait(false);
@@ -168,6 +175,10 @@ internal class FtpService : IAsyncDisposable
                     ex.Message
                 )
             );
+        }
+        finally
+        {
+            _transferLock.Release();
         }
     }
 
