@@ -70,8 +70,8 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
             };
 
             var pliki = new List<DodajPrzesylkePlik>();
-            // Pliki is read without a null check here, so a null list throws.
-            foreach (var fileRaw in parameters.Pliki)
+            // A missing file list counts as no files, so the run ends as "nothing to send".
+            foreach (var fileRaw in parameters.Pliki ?? Array.Empty<string>())
             {
                 string fileName = fileRaw;
                 // Relative names are resolved against the process working directory, not the

@@ -140,28 +140,28 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
                 return originMelleno2Klient;
             }
 
-            // Only an https address is retried, as plain http on the same host and path; the port
-            // is dropped.
+            // Only an https address is retried, on the same host and path with the port dropped;
+            // it stays https, so credentials never go over plain http.
             if (Uri.TryCreate(webServiceOptions.Url, UriKind.Absolute, out var uri) &&
                 uri.Scheme == Uri.UriSchemeHttps)
             {
-                var httpUrl = "http://" + uri.Host + uri.PathAndQuery;
-                LogInfo("Trying to validate Melleno WS connection with new url: {0}", httpUrl);
-                var httpWebServiceOptions = new Melleno2WebServiceGateway.Contracts.Melleno2WebServiceOptions
+                var retryUrl = "https://" + uri.Host + uri.PathAndQuery;
+                LogInfo("Trying to validate Melleno WS connection with new url: {0}", retryUrl);
+                var retryWebServiceOptions = new Melleno2WebServiceGateway.Contracts.Melleno2WebServiceOptions
                 {
                     User = webServiceOptions.User,
                     Pass = webServiceOptions.Pass,
-                    Url = httpUrl
+                    Url = retryUrl
                 };
                 var builder = new Melleno2KlientBuilder()
-                    .WithWebService(httpWebServiceOptions)
+                    .WithWebService(retryWebServiceOptions)
                     .WithParameters(melleno2KlientParameters ?? throw new InvalidOperationException("Melleno2KlientParameters cannot be null"));
                 ApplyLogger(builder);
                 var melleno2Klient = builder.Build();
 
                 if (TryMellenoWsKlient(melleno2Klient))
                 {
-                    Host.SetProperty(MelleNo_FIXED_WS_URL, httpUrl);
+                    Host.SetProperty(MelleNo_FIXED_WS_URL, retryUrl);
                     return melleno2Klient;
                 }
             }
