@@ -4,11 +4,11 @@ namespace Dravodor.VarastoStore.Watchdog
 {
   class Program
   {
-    static void Main(string[] args)
+    static int Main(string[] args)
     {
-      // The process exit code is not set from result, so Main returns void and the codes returned
-      // by the handlers are lost.
-      var result =
+      // The handler's code becomes the process exit code, so scripts and the scheduler see a
+      // failure.
+      return
         Parser.Default.ParseArguments<StartService, ScheduleTaskService, ListTasksService, RemoveTaskService>(args)
         .MapResult(
         (StartService opts) => StartService.RunWindowsService(opts),

@@ -1,9 +1,6 @@
-using CommandLine;
-using Dravodor.VarastoStore.Watchdog;
-
 namespace Mono.Tests;
 
-/// <summary>The watchdog's verbs, parsed as Main parses them, against the service and task stand-ins.</summary>
+/// <summary>The watchdog's verbs, run from its executable, against the service and task stand-ins.</summary>
 public class WatchdogTests
 {
     private readonly string services = Path.Combine(Path.GetTempPath(), "watchdog-" + Guid.NewGuid(), "services");
@@ -13,32 +10,25 @@ public class WatchdogTests
     {
         tasks = Path.Combine(Path.GetDirectoryName(services)!, "tasks");
         Directory.CreateDirectory(services);
-        Environment.SetEnvironmentVariable("STANDIN_SERVICES_DIR", services);
-        Environment.SetEnvironmentVariable("STANDIN_TASKS_DIR", tasks);
         if (Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE") == null)
             Environment.SetEnvironmentVariable("MONO_EVENTLOG_TYPE", "local:" + Path.Combine(Path.GetDirectoryName(services)!, "eventlog"));
     }
 
-    private static (int Code, string Output) Run(params string[] args)
+    /// <summary>Runs the watchdog's executable under Mono, as scripts and the scheduler run it.</summary>
+    private (int Code, string Output) Run(params string[] args)
     {
-        var output = new StringWriter();
-        var console = Console.Out;
-        Console.SetOut(output);
-        try
+        var start = new System.Diagnostics.ProcessStartInfo("mono", "\"" + Path.Combine(AppContext.BaseDirectory, "Dravodor.VarastoStore.Watchdog.exe") + "\" " + string.Join(" ", args))
         {
-            var code = Parser.Default.ParseArguments<StartService, ScheduleTaskService, ListTasksService, RemoveTaskService>(args)
-                .MapResult(
-                    (StartService opts) => StartService.RunWindowsService(opts),
-                    (ScheduleTaskService opts) => ScheduleTaskService.RunSchedulerService(opts),
-                    (ListTasksService opts) => ListTasksService.RunListTasksService(opts),
-                    (RemoveTaskService opts) => RemoveTaskService.RunRemoveTaskService(opts),
-                    errs => 1);
-            return (code, output.ToString());
-        }
-        finally
-        {
-            Console.SetOut(console);
-        }
+            UseShellExecute = false,
+            RedirectStandardOutput = true
+        };
+        start.EnvironmentVariables["STANDIN_SERVICES_DIR"] = services;
+        start.EnvironmentVariables["STANDIN_TASKS_DIR"] = tasks;
+        start.EnvironmentVariables["MONO_EVENTLOG_TYPE"] = Environment.GetEnvironmentVariable("MONO_EVENTLOG_TYPE");
+        using var process = System.Diagnostics.Process.Start(start)!;
+        var output = process.StandardOutput.ReadToEnd();
+        process.WaitForExit();
+        return (process.ExitCode, output);
     }
 
     [Fact]
