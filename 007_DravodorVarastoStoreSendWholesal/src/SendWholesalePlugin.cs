@@ -389,7 +389,7 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
                         while (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
                         {
                             // Cancelling part-way keeps the rows read so far, so a partial batch
-                            // is still returned and sent.
+                            // is still returned and sent, resuming after its last row.
                             if (cancellationToken.IsCancellationRequested)
                             {
                                 break;
@@ -427,9 +427,11 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
                             }
                         }
                         // A zero output is treated as "no timestamp" and leaves NewTimestamp null.
+                        // The output belongs to the full batch, so a batch cut short by
+                        // cancellation resumes after the last row it read.
                         if (timestampTmp != 0)
                         {
-                            newTimestamp = timestampTmp;
+                            newTimestamp = cancellationToken.IsCancellationRequested ? list.Max(x => x.Timestamp) : timestampTmp;
                         }
 
                         return new WholesaleAndClientAppDataDtoList() { NewTimestamp = newTimestamp, WholesaleAndClientAppDataList = list };

@@ -73,11 +73,11 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
                         if (!string.IsNullOrEmpty(s))
                         {
                             // long.TryParse accepts the trailing newline written by WriteLineAsync
-                            // because it allows surrounding whitespace. On failure it sets
-                            // timestampTmp to 0, so -1 is no longer the value returned below.
-                            if (long.TryParse(s, out timestampTmp))
+                            // because it allows surrounding whitespace. On failure timestampTmp
+                            // keeps -1, the value returned below.
+                            if (long.TryParse(s, out var parsed))
                             {
-                                return timestampTmp;
+                                return parsed;
                             }
                         }
                     }
@@ -85,10 +85,11 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
                 else
                 {
                     timestampTmp = 0;
-                    // Path.GetDirectoryName returns an empty string for a bare file name, and
-                    // CreateDirectory throws on that. The exception is caught below, which gives
-                    // -1.
-                    Directory.CreateDirectory(Path.GetDirectoryName(timestampPath));
+                    // Path.GetDirectoryName returns an empty string for a bare file name, which
+                    // needs no folder created.
+                    var directory = Path.GetDirectoryName(timestampPath);
+                    if (!string.IsNullOrEmpty(directory))
+                        Directory.CreateDirectory(directory);
                     // The result of the save is ignored, and 0 is returned even if the write
                     // failed.
                     await SaveTimestamp(timestampTmp, timestampPath).ConfigureAwait(false);

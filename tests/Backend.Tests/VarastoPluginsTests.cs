@@ -90,6 +90,18 @@ public class VarastoPluginsTests
     }
 
     [Fact]
+    public async Task TheTimestampFileGivesMinusOneForTextAndIsCreatedUnderABareName()
+    {
+        Folder();
+        var service = new Dravodor.VarastoStore.SendWholesalePlugin.TimestampService(
+            new Dravodor.VarastoStore.SendWholesalePlugin.SendWholesalePlugin(), new ConsoleVarastoHost("dev"));
+        File.WriteAllText("ts.txt", "abc");
+        Assert.Equal(-1, await service.GetTimestamp("ts.txt"));
+        Assert.Equal(0, await service.GetTimestamp("nowy.txt"));
+        Assert.Equal("0", File.ReadAllText("nowy.txt").Trim());
+    }
+
+    [Fact]
     public async Task ThePosProductBaseIsBuiltAlwaysOrOnDemand()
     {
         var towar = "T-" + Guid.NewGuid().ToString("N")[..8];
