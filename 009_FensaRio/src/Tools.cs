@@ -18,11 +18,11 @@ public static class Tools
     public static DateTime StringToDateTime(string dateString, string format = "yyyy-MM-dd HH:mm:ss")
     {
         dateString = GetStringOrEmpty(dateString);
-        // Only longer input is cut to the format length, and only then is 'T' replaced. An ISO
-        // value with a 'T' and fractional seconds becomes 19 characters with a space. An input of
-        // exactly 19 characters that still has 'T' keeps it and fails to parse.
+        // Longer input is cut to the format length, then an ISO 'T' separator is replaced, so an
+        // ISO value with or without fractional seconds becomes 19 characters with a space.
         if (dateString.Length > format.Length)
-            dateString = dateString.Substring(0, format.Length).Replace("T", " ");
+            dateString = dateString.Substring(0, format.Length);
+        dateString = dateString.Replace("T", " ");
         var formatProvider = CultureInfo.InvariantCulture;
         try
         {
@@ -173,9 +173,9 @@ public static class Tools
     public static string GetFileName(string filePath, string separator)
     {
         int pos = filePath.LastIndexOf(separator);
-        // The separator must be past index 0. "a/b.txt" with "/" gives "b.txt", but "/b.txt" is
-        // returned whole.
-        return (pos > 0) ? filePath.Substring(pos + separator.Length) : filePath;
+        // "a/b.txt" and "/b.txt" with "/" both give "b.txt"; a path with no separator is returned
+        // whole.
+        return (pos >= 0) ? filePath.Substring(pos + separator.Length) : filePath;
     }
 
     public static string GetAttrValue(XmlNode xNode, string attrName, string value)

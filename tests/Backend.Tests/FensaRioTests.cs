@@ -60,6 +60,7 @@ public class FensaRioTests
     public void ToolsConvert()
     {
         Assert.Equal(new DateTime(2024, 3, 5, 10, 20, 30), Tools.StringToDateTime("2024-03-05T10:20:30.123"));
+        Assert.Equal(new DateTime(2024, 3, 5, 10, 20, 30), Tools.StringToDateTime("2024-03-05T10:20:30"));
         Assert.Equal(DateTime.MinValue, Tools.StringToDateTime("nie data"));
         Assert.Equal("a&amp;b&lt;&#261;&#321;", Tools.ReplaceSpecjalChars("a&b<ąŁ"));
         Assert.Equal("15", Tools.OnlyDigits("-1,5"));
@@ -71,7 +72,7 @@ public class FensaRioTests
         Assert.False(Tools.StringToBool("TAK"));
         Assert.Equal("N", Tools.BoolToString(false));
         Assert.Equal("b.txt", Tools.GetFileName("a/b.txt", "/"));
-        Assert.Equal("/b.txt", Tools.GetFileName("/b.txt", "/"));
+        Assert.Equal("b.txt", Tools.GetFileName("/b.txt", "/"));
         var xml = new System.Xml.XmlDocument();
         xml.LoadXml("<r a=\"1\"><n>v</n></r>");
         Assert.Equal("1", Tools.GetAttrValue(xml.DocumentElement!, "a", "d"));
