@@ -91,9 +91,9 @@ public class Melleno2WebServiceGateway : IMelleno2WebServiceGateway, IDisposable
         if (url != null)
         {
             // The scheme alone picks the security mode. An https URL gets transport security, and
-            // any other absolute URI is sent with no security.
-            Uri.TryCreate(url, UriKind.Absolute, out var uri);
-            if (uri.Scheme == Uri.UriSchemeHttps)
+            // any other URL is sent with no security; one that is not absolute fails in
+            // EndpointAddress below.
+            if (Uri.TryCreate(url, UriKind.Absolute, out var uri) && uri.Scheme == Uri.UriSchemeHttps)
             {
                 wsBinding.Security.Mode = BasicHttpSecurityMode.Transport;
             }
@@ -102,6 +102,8 @@ public class Melleno2WebServiceGateway : IMelleno2WebServiceGateway, IDisposable
                 wsBinding.Security.Mode = BasicHttpSecurityMode.None;
             }
 
+            // A second Initialize replaces the client, so the previous channel is released first.
+            _client?.Abort();
             _client = new MelleNo2WSDLPortTypeClient(wsBinding, new EndpointAddress(url));
         }
 #if NETFRAMEWORK
@@ -109,6 +111,7 @@ public class Melleno2WebServiceGateway : IMelleno2WebServiceGateway, IDisposable
         {
             // With no URL, binding and address come from the endpoint configuration named
             // "MelleNo2WSDLPort" in the application config.
+            _client?.Abort();
             _client = new MelleNo2WSDLPortTypeClient("MelleNo2WSDLPort");
         }
 #endif
