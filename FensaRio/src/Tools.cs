@@ -47,86 +47,86 @@ public static class Tools
 
         // Doubling is only a capacity guess; the builder grows if many characters expand to longer
         // references.
-        var outFile = new StringBuilder(input.Length * 2);
+        var output = new StringBuilder(input.Length * 2);
 
         foreach (var ch in input)
             switch (ch)
             {
                 case '&':
-                    outFile.Append("&amp;");
+                    output.Append("&amp;");
                     break;
                 case '<':
-                    outFile.Append("&lt;");
+                    output.Append("&lt;");
                     break;
                 case '>':
-                    outFile.Append("&gt;");
+                    output.Append("&gt;");
                     break;
                 case '\"':
-                    outFile.Append("&quot;");
+                    output.Append("&quot;");
                     break;
                 case '\'':
-                    outFile.Append("&#39;");
+                    output.Append("&#39;");
                     break;
                 case 'ą':
-                    outFile.Append("&#261;");
+                    output.Append("&#261;");
                     break;
                 case 'ę':
-                    outFile.Append("&#281;");
+                    output.Append("&#281;");
                     break;
                 case 'ś':
-                    outFile.Append("&#347;");
+                    output.Append("&#347;");
                     break;
                 case 'ć':
-                    outFile.Append("&#263;");
+                    output.Append("&#263;");
                     break;
                 case 'ń':
-                    outFile.Append("&#324;");
+                    output.Append("&#324;");
                     break;
                 case 'ó':
-                    outFile.Append("&#243;");
+                    output.Append("&#243;");
                     break;
                 case 'ł':
-                    outFile.Append("&#322;");
+                    output.Append("&#322;");
                     break;
                 case 'ż':
-                    outFile.Append("&#380;");
+                    output.Append("&#380;");
                     break;
                 case 'ź':
-                    outFile.Append("&#378;");
+                    output.Append("&#378;");
                     break;
                 case 'Ą':
-                    outFile.Append("&#260;");
+                    output.Append("&#260;");
                     break;
                 case 'Ę':
-                    outFile.Append("&#280;");
+                    output.Append("&#280;");
                     break;
                 case 'Ś':
-                    outFile.Append("&#346;");
+                    output.Append("&#346;");
                     break;
                 case 'Ć':
-                    outFile.Append("&#262;");
+                    output.Append("&#262;");
                     break;
                 case 'Ń':
-                    outFile.Append("&#323;");
+                    output.Append("&#323;");
                     break;
                 case 'Ó':
-                    outFile.Append("&#211;");
+                    output.Append("&#211;");
                     break;
                 case 'Ł':
-                    outFile.Append("&#321;");
+                    output.Append("&#321;");
                     break;
                 case 'Ż':
-                    outFile.Append("&#379;");
+                    output.Append("&#379;");
                     break;
                 case 'Ź':
-                    outFile.Append("&#377;");
+                    output.Append("&#377;");
                     break;
                 default:
-                    outFile.Append(ch);
+                    output.Append(ch);
                     break;
             }
 
-        return outFile.ToString();
+        return output.ToString();
     }
 
     /// <summary>

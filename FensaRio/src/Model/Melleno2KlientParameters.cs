@@ -19,5 +19,5 @@ public class Melleno2KlientParameters
     /// 10 MB = 10000000 B - rozmiar domyślny
     /// źródło informacji: MELLENO_ch.pdf p.12.5.3.2
     /// </summary>
-    public int RozmiarPaczki { get; set; } = 10_000000;
+    public int RozmiarPaczki { get; set; } = 10_000_000;
 }
