@@ -24,8 +24,8 @@ CREATE USER IF NOT EXISTS 'melleno'@'127.0.0.1' IDENTIFIED BY 'melleno-db';
 GRANT ALL ON *.* TO 'melleno'@'localhost';
 GRANT ALL ON *.* TO 'melleno'@'127.0.0.1';
 SQL
-  mariadb Melleno2 < "$ROOT/002_MelleNo2Klient/sql/melleno2.sql"
-  mariadb Melleno2_B < "$ROOT/002_MelleNo2Klient/sql/melleno2.sql"
+  mariadb Melleno2 < "$ROOT/MelleNo2Klient/sql/melleno2.sql"
+  mariadb Melleno2_B < "$ROOT/MelleNo2Klient/sql/melleno2.sql"
   mariadb VarastoHost < "$ROOT/stubs/varasto-host.sql"
 }
 
