@@ -13,7 +13,7 @@ namespace MelleNo2Klient
     internal static class FileTools
     {
         // Uważam że ten rozmiar bufora daje rozsądny balans memory/perf
-        private const int BUFFER_SIZE = 81920; // 80 KB
+        private const int BUFFER_SIZE = Consts.BUFFER_SIZE; // 80 KB
         
         /// <summary>
         /// Zapisuje plik binarny asynchronicznie
@@ -240,7 +240,7 @@ namespace MelleNo2Klient
         {
             // One fixed folder under the user's temp path, shared by all shipments; the path is
             // only built, not created.
-            return Path.Combine(Path.GetTempPath(), "MellenoTemp");
+            return Path.Combine(Path.GetTempPath(), Consts.MELLENO_TEMP_FOLDER);
         }
     }
 }

@@ -314,7 +314,7 @@ namespace MelleNo2Klient
                             using (var decompressedStream = ZLib.Decompress(compressedStream))
                             using (var outputStream = new MemoryStream())
                             {
-                                await decompressedStream.CopyToAsync(outputStream, 81920, cancellationToken).ConfigureAwait(false);
+                                await decompressedStream.CopyToAsync(outputStream, Consts.BUFFER_SIZE, cancellationToken).ConfigureAwait(false);
                                 b64 = Convert.ToBase64String(outputStream.ToArray());
                             }
                         }
@@ -415,11 +415,11 @@ namespace MelleNo2Klient
                 // An existing id_pliku makes the call a no-op that returns success, so repeated
                 // delivery of the same file does not insert twice. A null id is checked as an
                 // empty string.
-                var jr = await JestRekord(connection, "pliki", "id_pliku = @P_ID_PLIKU",
+                var jestRekord = await JestRekord(connection, "pliki", "id_pliku = @P_ID_PLIKU",
                     new[] { new SqlParameter("@P_ID_PLIKU", (object)plik.IdPliku ?? string.Empty) }, cancellationToken).ConfigureAwait(false);
                 // JestRekord returns non-success both for "no row" and for a query error. In
                 // either case, the insert below is attempted.
-                if (jr.IsSuccess)
+                if (jestRekord.IsSuccess)
                 {
                     return Result.Success();
                 }
@@ -458,7 +458,7 @@ namespace MelleNo2Klient
                                 using (var deflateStream = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.DeflaterOutputStream(tempFileStream,
                                     new ICSharpCode.SharpZipLib.Zip.Compression.Deflater(ICSharpCode.SharpZipLib.Zip.Compression.Deflater.BEST_COMPRESSION)))
                                 {
-                                    await fileStream.CopyToAsync(deflateStream, 81920, cancellationToken).ConfigureAwait(false);
+                                    await fileStream.CopyToAsync(deflateStream, Consts.BUFFER_SIZE, cancellationToken).ConfigureAwait(false);
                                     // Finish flushes the last deflate block and the trailer.
                                     // Without it, the temp file would hold a truncated stream.
                                     deflateStream.Finish();
@@ -533,9 +533,9 @@ namespace MelleNo2Klient
             try
             {
                 // An already stored shipment returns success without updating any of its fields.
-                var jr = await JestRekord(connection, "przesylki", "id_przesylki = @P_ID_PRZESYLKI",
+                var jestRekord = await JestRekord(connection, "przesylki", "id_przesylki = @P_ID_PRZESYLKI",
                     new[] { new SqlParameter("@P_ID_PRZESYLKI", (object)przesylka.IdPrzesylki ?? string.Empty) }, cancellationToken).ConfigureAwait(false);
-                if (jr.IsSuccess)
+                if (jestRekord.IsSuccess)
                 {
                     return Result.Success();
                 }
@@ -827,7 +827,7 @@ namespace MelleNo2Klient
                 // The schema version read from the wersja table picks the code path. Below 59, the
                 // stored procedures are used. From 59 on, inline statements are used instead. An
                 // empty wersja table yields "0", so it takes the below-59 branch.
-                if (int.Parse(wersjaBazy.Value.ToString()) < 59)
+                if (int.Parse(wersjaBazy.Value) < 59)
                 {
                     using (var cmd = new SqlCommand
                     {
@@ -1133,9 +1133,9 @@ namespace MelleNo2Klient
             {
                 // An already stored package id returns success. Status and FTP data of the
                 // existing row are left as they are.
-                var jr = await JestRekord(connection, "paczki", "id_paczki = @P_ID_PACZKI",
+                var jestRekord = await JestRekord(connection, "paczki", "id_paczki = @P_ID_PACZKI",
                     new[] { new SqlParameter("@P_ID_PACZKI", (object)paczka.IdPaczki ?? string.Empty) }, cancellationToken).ConfigureAwait(false);
-                if (jr.IsSuccess)
+                if (jestRekord.IsSuccess)
                 {
                     return Result.Success();
                 }
@@ -1146,7 +1146,7 @@ namespace MelleNo2Klient
                 {
                     return Result.Failure(new Error(nameof(PaczkiDodaj), wersjaBazy.Error.ToString()));
                 }
-                var wersja = int.Parse(wersjaBazy.Value.ToString());
+                var wersja = int.Parse(wersjaBazy.Value);
                 var statusPrzesylki = await PobierzStatusPrzesylki(connection, paczka.IdPrzesylki, cancellationToken).ConfigureAwait(false);
                 if (!statusPrzesylki.IsSuccess)
                 {
@@ -1341,7 +1341,7 @@ namespace MelleNo2Klient
                 }
                 // The value is always produced by int.ToString in WersjaBazy, so the parse
                 // round-trips.
-                int wersja = int.Parse(wersjaBazy.Value.ToString());
+                int wersja = int.Parse(wersjaBazy.Value);
                 // The status is tested by substring against this semicolon list. "PTR" and "WYK"
                 // both match, so paczki rows are reset together with pdi. A status not in the list
                 // updates pdi only.
@@ -1466,25 +1466,25 @@ namespace MelleNo2Klient
             // Only non-null arguments become conditions. An empty string is kept as the condition
             // = '', but it is passed to PDI_DODAJ as NULL. With both ids null, any row in pdi
             // counts as a match and nothing is inserted.
-            var warunek = new List<string>();
+            var warunki = new List<string>();
             var parametry = new List<SqlParameter>();
             if (idPrzesylki != null)
             {
-                warunek.Add("(id_przesylki = @P_ID_PRZESYLKI)");
+                warunki.Add("(id_przesylki = @P_ID_PRZESYLKI)");
                 parametry.Add(new SqlParameter("@P_ID_PRZESYLKI", idPrzesylki));
             }
             if (idInstalacji != null)
             {
-                warunek.Add("(id_instalacji = @P_ID_INSTALACJI)");
+                warunki.Add("(id_instalacji = @P_ID_INSTALACJI)");
                 parametry.Add(new SqlParameter("@P_ID_INSTALACJI", idInstalacji));
             }
             try
             {
-                string s = warunek.Count > 0 ? String.Join(" AND ", warunek) : "";
+                string warunek = warunki.Count > 0 ? String.Join(" AND ", warunki) : "";
                 // An existing pdi pair returns success without changing its status. PDIUstawStatus
                 // is the method that changes it.
-                var jr = await JestRekord(connection, "pdi", s, parametry, cancellationToken).ConfigureAwait(false);
-                if (jr.IsSuccess)
+                var jestRekord = await JestRekord(connection, "pdi", warunek, parametry, cancellationToken).ConfigureAwait(false);
+                if (jestRekord.IsSuccess)
                 {
                     return Result.Success();
                 }
