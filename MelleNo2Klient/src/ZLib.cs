@@ -60,10 +60,10 @@ internal static class ZLib
     public static byte[] Compress(byte[] data)
     {
         var output = new System.IO.MemoryStream();
-        var input = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.DeflaterOutputStream(output, new Deflater(Deflater.BEST_COMPRESSION));
-        input.Write(data, 0, data.Length);
+        var deflater = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.DeflaterOutputStream(output, new Deflater(Deflater.BEST_COMPRESSION));
+        deflater.Write(data, 0, data.Length);
         // Close flushes the final deflate block; ToArray still works on the closed MemoryStream.
-        input.Close();
+        deflater.Close();
 
         return output.ToArray();
     }
@@ -73,17 +73,17 @@ internal static class ZLib
     {
         var output = new System.IO.MemoryStream();
 
-        var compress = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.InflaterInputStream(new System.IO.MemoryStream(data));
+        var inflater = new ICSharpCode.SharpZipLib.Zip.Compression.Streams.InflaterInputStream(new System.IO.MemoryStream(data));
 
-        int result;
+        int read;
         byte[] buffer = new byte[4096];
 
-        while ((result = compress.Read(buffer, 0, buffer.Length)) > 0)
+        while ((read = inflater.Read(buffer, 0, buffer.Length)) > 0)
         {
-            output.Write(buffer, 0, result);
+            output.Write(buffer, 0, read);
         }
 
-        compress.Close();
+        inflater.Close();
 
         return output.ToArray();
     }
@@ -95,9 +95,9 @@ internal static class ZLib
     {
         MemoryStream outputStream = new ();
 
-        using (InflaterInputStream compress = new (inputStream))
+        using (InflaterInputStream inflater = new (inputStream))
         {
-            compress.CopyTo(outputStream);
+            inflater.CopyTo(outputStream);
         }
 
         // Rewound so the caller reads from the first decompressed byte.
@@ -256,8 +256,7 @@ internal static class ZLib
 
             // Must be set before PutNextEntry so that every entry is encrypted.
             zipStream.Password = MELLENO_PASS;
-            // Level 9 is the strongest deflate level.
-            zipStream.SetLevel(9);
+            zipStream.SetLevel(Deflater.BEST_COMPRESSION);
 
             foreach (string file in files)
             {
@@ -272,9 +271,9 @@ internal static class ZLib
                 zipStream.PutNextEntry(newEntry);
 
                 byte[]? buffer = new byte[4096];
-                using (FileStream? streamReader = File.OpenRead(file))
+                using (FileStream? fileStream = File.OpenRead(file))
                 {
-                    StreamUtils.Copy(streamReader, zipStream, buffer);
+                    StreamUtils.Copy(fileStream, zipStream, buffer);
                 }
                 zipStream.CloseEntry();
             }
