@@ -93,19 +93,18 @@ namespace Dravodor.AutoUpdater.MonitorModules
         /// </summary>
         private static string GetApiKey(string encryptedMonitorApiKeyFromParameters)
         {
-            var encryptedApiKeyFromParameters = encryptedMonitorApiKeyFromParameters;
             string privateKeyFromFile = null;
 
-            var thisAssambly = typeof(AutoUpdaterStatusMonitorModule).Assembly;
+            var thisAssembly = typeof(AutoUpdaterStatusMonitorModule).Assembly;
 
-            var resourceManager = new ResourceManager("Dravodor.AutoUpdater.MonitorModules.Properties.Resources", thisAssambly);
+            var resourceManager = new ResourceManager("Dravodor.AutoUpdater.MonitorModules.Properties.Resources", thisAssembly);
 
-            if (encryptedApiKeyFromParameters == null)
+            if (encryptedMonitorApiKeyFromParameters == null)
             {
-                encryptedApiKeyFromParameters = resourceManager.GetString("ApiKey");
+                encryptedMonitorApiKeyFromParameters = resourceManager.GetString("ApiKey");
             }
 
-            using (var pemStream = thisAssambly.GetManifestResourceStream("Dravodor.AutoUpdater.MonitorModules.private.pem"))
+            using (var pemStream = thisAssembly.GetManifestResourceStream("Dravodor.AutoUpdater.MonitorModules.private.pem"))
             {
                 if (pemStream == null)
                 {
@@ -118,7 +117,7 @@ namespace Dravodor.AutoUpdater.MonitorModules
                 }
             }
 
-            return HybridDecryption.Decrypt(encryptedApiKeyFromParameters, privateKeyFromFile);
+            return HybridDecryption.Decrypt(encryptedMonitorApiKeyFromParameters, privateKeyFromFile);
         }
 
         private async Task SendMonitorStatus(string monitorApiUrl, string apiKey, MonitorStatus monitorStatus)
@@ -172,17 +171,17 @@ namespace Dravodor.AutoUpdater.MonitorModules
                     using (FileStream fileStream = File.Open(logFileName, FileMode.Open, FileAccess.Read, FileShare.Read))
                     {
                         using StreamReader reader = new(fileStream);
-                        while (await reader.ReadLineAsync() is { } l)
+                        while (await reader.ReadLineAsync() is { } line)
                         {
-                            if (l.Contains("|ERROR|"))
+                            if (line.Contains("|ERROR|"))
                             {
-                                lastErrorMessage = l;
+                                lastErrorMessage = line;
                                 errorLineCount++;
 
                                 // The timestamp is taken from the first pipe-separated field and
                                 // parsed in the current culture. A line that does not parse still
                                 // counts, but it leaves the last error date unchanged.
-                                if(DateTime.TryParse(l.Split(['|'], StringSplitOptions.RemoveEmptyEntries)[0], CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal, out var parsedDate))
+                                if(DateTime.TryParse(line.Split(['|'], StringSplitOptions.RemoveEmptyEntries)[0], CultureInfo.CurrentCulture, DateTimeStyles.AssumeLocal, out var parsedDate))
                                 {
                                     lastErrorDate = parsedDate;
                                 }
@@ -268,9 +267,7 @@ namespace Dravodor.AutoUpdater.MonitorModules
                 {
                     var resolvedPath = Path.GetFullPath(path);
 
-                    var fileExists = File.Exists(resolvedPath);
-
-                    if (fileExists)
+                    if (File.Exists(resolvedPath))
                     {
                         var fileVersion = FileVersionInfo.GetVersionInfo(resolvedPath).FileVersion;
                         logger.LogDebug("Path: {Path}, Version: {Version}", resolvedPath, fileVersion);
