@@ -15,7 +15,7 @@ namespace Dravodor.VarastoStore.Watchdog
     public string ServiceName { get; set; }
 
     [Option('m', "minutes", Required = true, HelpText = "Check service status every n minutes (5, 10, 15 or 30)")]
-    public int minutesInterval { get; set; }
+    public int MinutesInterval { get; set; }
 
     [Option('g', "guard", Required = false, HelpText = "Check for the presence of the guard")]
     public bool CheckServiceGuard { get; set; }
@@ -43,7 +43,7 @@ namespace Dravodor.VarastoStore.Watchdog
 
           var tt = td.Triggers.Add(new DailyTrigger(1));
           // The first run is one minute after registration; the daily trigger then repeats every
-          // minutesInterval for one day, so it covers the whole day, e.g. 15 gives 96 runs.
+          // MinutesInterval for one day, so it covers the whole day, e.g. 15 gives 96 runs.
           tt.StartBoundary = DateTime.Now + TimeSpan.FromMinutes(1);
           if (ver12)
           {
@@ -54,7 +54,7 @@ namespace Dravodor.VarastoStore.Watchdog
           tt.Repetition.Duration = TimeSpan.FromDays(1);
           // The value is not validated against the help text's 5/10/15/30, and an interval of zero
           // or less is passed on as given.
-          tt.Repetition.Interval = TimeSpan.FromMinutes(opts.minutesInterval);
+          tt.Repetition.Interval = TimeSpan.FromMinutes(opts.MinutesInterval);
           tt.Repetition.StopAtDurationEnd = true;
 
           string currentExecutable = Process.GetCurrentProcess().MainModule.FileName;

@@ -38,7 +38,7 @@ namespace Dravodor.VarastoStore.Watchdog
         // Throws System.ServiceProcess.TimeoutException if the service is not Running within 5
         // minutes, and that is caught below.
         oSc.WaitForStatus(ServiceControllerStatus.Running, TimeSpan.FromSeconds(300));//300 sec = 5 minutes
-        string message = string.Format($"Service status {opts.ServiceName} is {oSc.Status}");
+        string message = $"Service status {opts.ServiceName} is {oSc.Status}";
         Console.WriteLine(message);
         WriteToEventLog(message, EventLogEntryType.Information);
         return 0;

@@ -61,7 +61,7 @@ namespace Dravodor.VarastoStore.Watchdog
 
     private static void DisplayTasks(IEnumerable<Task> tasks)
     {
-      string[] items = new string[] { "Name", "LastTaskResult", "LastRunTime", "IsActive" };
+      string[] headers = new string[] { "Name", "LastTaskResult", "LastRunTime", "IsActive" };
 
       // Each row holds Name, LastTaskResult, LastRunTime and IsActive in that order, matching the
       // header array and the column indexes below.
@@ -72,12 +72,12 @@ namespace Dravodor.VarastoStore.Watchdog
       // 110 dashes equal the formatted row width: 50+16+21+10 padded fields plus 4 "| " and " |"
       // separators of 3 chars each and the outer bars.
       System.Console.WriteLine(new string('-', 110));
-      System.Console.WriteLine(string.Format("| {0,-50} | {1,-16} | {2,-21} | {3,-10} |", items[0], items[1], items[2], items[3]));
+      System.Console.WriteLine(string.Format("| {0,-50} | {1,-16} | {2,-21} | {3,-10} |", headers[0], headers[1], headers[2], headers[3]));
       System.Console.WriteLine(new string('-', 110));
       for (int i = 0; i < table.GetLength(0); i++)
       {
-        string[] rows = new string[] { table[i, 0], table[i, 1], table[i, 2], table[i, 3] };
-        System.Console.WriteLine(string.Format("| {0,-50} | {1,-16} | {2,-21} | {3,-10} |", rows[0], rows[1], rows[2], rows[3]));
+        string[] row = new string[] { table[i, 0], table[i, 1], table[i, 2], table[i, 3] };
+        System.Console.WriteLine(string.Format("| {0,-50} | {1,-16} | {2,-21} | {3,-10} |", row[0], row[1], row[2], row[3]));
       }
       System.Console.WriteLine(new string('-', 110));
     }
