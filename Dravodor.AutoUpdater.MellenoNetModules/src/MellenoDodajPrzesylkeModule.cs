@@ -60,7 +60,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
             var request = new DodajPrzesylke
             {
                 IdAplikacjiZrodlo = parameters.ApplicationId,
-                IdAplikacjiCel = "{F16E8A6E-FBEB-4A2E-B539-132047F9584B}",
+                IdAplikacjiCel = MellenoConsts.MellenoApp.MELLENO_ID_APLIKACJI,
                 IdInstalacji = instanceId,
                 Nazwa = parameters.Name,
                 TypPrzesylki = parameters.Type,

@@ -16,7 +16,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
     public abstract class MellenoModuleBase : ModuleAbstract
     {
         private const string MELLENO_FIXED_DB_HOST = "Melleno.FixedHost";
-        private const string MelleNo_FIXED_WS_URL = "Melleno.FixedWsUrl";
+        private const string MELLENO_FIXED_WS_URL = "Melleno.FixedWsUrl";
 
         private IMelleno2Klient melleno2Klient;
         /// <summary>
@@ -51,7 +51,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
         private void InitializeMelleno2Klient()
         {
             var fixedDbHost = Host.GetProperty<string>(MELLENO_FIXED_DB_HOST);
-            var fixedWsUrl = Host.GetProperty<string>(MelleNo_FIXED_WS_URL);
+            var fixedWsUrl = Host.GetProperty<string>(MELLENO_FIXED_WS_URL);
             var dbHost = Host.GetProperty<string>("Melleno.Host");
             var wsUser = Host.GetProperty<string>("Melleno.WsUser");
             var wsPass = Host.GetProperty<string>("Melleno.WsPass");
@@ -136,7 +136,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
 
             if (TryMellenoWsKlient(originMelleno2Klient))
             {
-                Host.SetProperty(MelleNo_FIXED_WS_URL, webServiceOptions.Url);
+                Host.SetProperty(MELLENO_FIXED_WS_URL, webServiceOptions.Url);
                 return originMelleno2Klient;
             }
 
@@ -161,7 +161,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
 
                 if (TryMellenoWsKlient(melleno2Klient))
                 {
-                    Host.SetProperty(MelleNo_FIXED_WS_URL, retryUrl);
+                    Host.SetProperty(MELLENO_FIXED_WS_URL, retryUrl);
                     return melleno2Klient;
                 }
             }
@@ -197,11 +197,10 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
 
             if (!string.IsNullOrWhiteSpace(fixedDbHost) && !fixedDbHost.Equals(dbHost, StringComparison.InvariantCultureIgnoreCase))
             {
-                var newDbHost = dbHost;
-                LogInfo("Trying to validate Melleno connection with new dbHost: {0}", newDbHost);
+                LogInfo("Trying to validate Melleno connection with new dbHost: {0}", dbHost);
                 var newMelleno2KlientParameters = new Melleno2KlientParameters
                 {
-                    ConnectionString = $"Data Source={newDbHost}; Initial Catalog=Melleno2;User ID={dbUser};Password={dbPass};TrustServerCertificate=true",
+                    ConnectionString = $"Data Source={dbHost}; Initial Catalog=Melleno2;User ID={dbUser};Password={dbPass};TrustServerCertificate=true",
                     IdInstalacji = "",
                     RozmiarPaczki = 1024 * 1024 * 5,
                 };
@@ -214,7 +213,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
 
                 if (TryMellenoDbKlient(melleno2Klient))
                 {
-                    Host.SetProperty(MELLENO_FIXED_DB_HOST, newDbHost);
+                    Host.SetProperty(MELLENO_FIXED_DB_HOST, dbHost);
                     melleno2KlientParameters = newMelleno2KlientParameters;
                     return melleno2Klient;
                 }

@@ -52,8 +52,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
                 var listaPrzesylekDoZmianyStatusu = PobierzListePrzesylekDoZmianyStatusu(filesToDownload);
                 if ((listaPrzesylekDoZmianyStatusu?.Count ?? 0) > 0)
                 {
-                    // "WYK" is the same value as MellenoConsts.Status.WYKORZYSTANA.
-                    ZmienStatusPrzesylek(instanceId, "WYK", listaPrzesylekDoZmianyStatusu).GetAwaiter().GetResult();
+                    ZmienStatusPrzesylek(instanceId, MellenoConsts.Status.WYKORZYSTANA, listaPrzesylekDoZmianyStatusu).GetAwaiter().GetResult();
                 }
             }
 

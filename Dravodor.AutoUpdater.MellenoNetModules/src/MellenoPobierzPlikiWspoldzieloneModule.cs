@@ -1,5 +1,6 @@
 using Dravodor.AutoUpdater.MellenoNetModules.Dto;
 using Dravodor.AutoUpdater.MellenoNetModules.Services;
+using Dravodor.AutoUpdater.MellenoNetModules.Utils;
 using MelleNo2Klient;
 using FensaRio;
 using FensaRio.Model;
@@ -45,9 +46,9 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
                 var idPrzesylki = PobierzListePrzesylekDoZmianyStatusu(listaPlikow);
                 if (idPrzesylki?.Count > 0)
                 {
-                    // Status "WYK" is set for each package; a failure on one does not stop the
-                    // rest.
-                    ZmienStatusPrzesylek(instanceId, "WYK", idPrzesylki).GetAwaiter().GetResult();
+                    // Status WYKORZYSTANA is set for each package; a failure on one does not stop
+                    // the rest.
+                    ZmienStatusPrzesylek(instanceId, MellenoConsts.Status.WYKORZYSTANA, idPrzesylki).GetAwaiter().GetResult();
                 }
             }
 
@@ -70,7 +71,7 @@ namespace Dravodor.AutoUpdater.MellenoNetModules
                     idAplikacjiCel: applicationId,
                     wersja: null,
                     wersjaPoprzednia: null,
-                    kierunek: "O",
+                    kierunek: MellenoConsts.Kierunek.ODBIOR,
                     dataOdbWysPoczatek: null,
                     dataOdbWysKoniec: null,
                     dataWykOdPoczatek: null,

@@ -129,16 +129,16 @@ namespace Dravodor.AutoUpdater.MellenoNetModules.Services
         private void CleanUpOldEntries(Dictionary<string, TrackedFileInfo> fileInfos)
         {
             //remove entries after 14 days
-            var keysToRemove = fileInfos.Values.Where(p => p.LastSeenInLocalMellenoDb.AddDays(14) < DateTime.Now).ToList();
+            var entriesToRemove = fileInfos.Values.Where(p => p.LastSeenInLocalMellenoDb.AddDays(14) < DateTime.Now).ToList();
 
-            foreach (var trackedFileInfo in keysToRemove)
+            foreach (var trackedFileInfo in entriesToRemove)
             {
                 fileInfos.Remove(trackedFileInfo.Id);
             }
 
-            if (keysToRemove.Any())
+            if (entriesToRemove.Any())
             {
-                _logger.LogDebug("Removed {0} entries", keysToRemove.Count());
+                _logger.LogDebug("Removed {0} entries", entriesToRemove.Count());
             }
         }
 
