@@ -73,7 +73,7 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
     public class SendWholesalePlugin : VarastoPluginAbstractV5
     {
         private readonly ResiliencePipeline<WholesaleAndClientAppDataDtoList> repositoryPipeline;
-        private readonly ResiliencePipeline<CentralResultDTO> sendToCentralPipieline;
+        private readonly ResiliencePipeline<CentralResultDTO> sendToCentralPipeline;
         private ITimestampService timestampService;
         private string baseUrl;
 
@@ -95,7 +95,7 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
             // Retries the POST up to 3 more times, 10 seconds apart, on an exception or an
             // unsuccessful result. The predicate reads Result.Success directly, so a null result
             // would throw inside it.
-            sendToCentralPipieline = new ResiliencePipelineBuilder<CentralResultDTO>()
+            sendToCentralPipeline = new ResiliencePipelineBuilder<CentralResultDTO>()
                           .AddRetry(new RetryStrategyOptions<CentralResultDTO>
                           {
                               ShouldHandle = args =>
@@ -183,7 +183,7 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
 
                 var body = JsonConvert.SerializeObject(data);
 
-                var result = await sendToCentralPipieline.ExecuteAsync(async (token) =>
+                var result = await sendToCentralPipeline.ExecuteAsync(async (token) =>
                             {
                                 return await Host.SendPostRequest(this, instanceName, $"{baseUrl}/api/WholesaleAndClientAppData/DaneZHurtowniIAplikacjiKlienckiej", null, body).ConfigureAwait(false);
 
@@ -198,9 +198,9 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
 
                 // The timestamp is saved only after the central service accepts the batch, so a
                 // failed send re-reads the same rows on the next run.
-                var tmpResult = await SaveTimestamp(data.NewTimestamp, getTimestampResult.ShouldSaveTimestamp, tsPath, instanceName).ConfigureAwait(false);
+                var timestampSaved = await SaveTimestamp(data.NewTimestamp, getTimestampResult.ShouldSaveTimestamp, tsPath, instanceName).ConfigureAwait(false);
 
-                if (!tmpResult)
+                if (!timestampSaved)
                 {
                     _lastErrorMessage = "Nie udało się zapisać timestampa";
                     return false;

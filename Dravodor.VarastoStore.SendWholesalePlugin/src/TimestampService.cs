@@ -67,15 +67,14 @@ namespace Dravodor.VarastoStore.SendWholesalePlugin
                     using (var fs = new FileStream(timestampPath, FileMode.Open, FileAccess.Read))
                     using (var streamReader = new StreamReader(fs, Encoding.UTF8))
                     {
-                        string s = string.Empty;
-                        s = await streamReader.ReadToEndAsync().ConfigureAwait(false);
+                        string content = await streamReader.ReadToEndAsync().ConfigureAwait(false);
 
-                        if (!string.IsNullOrEmpty(s))
+                        if (!string.IsNullOrEmpty(content))
                         {
                             // long.TryParse accepts the trailing newline written by WriteLineAsync
                             // because it allows surrounding whitespace. On failure timestampTmp
                             // keeps -1, the value returned below.
-                            if (long.TryParse(s, out var parsed))
+                            if (long.TryParse(content, out var parsed))
                             {
                                 return parsed;
                             }
