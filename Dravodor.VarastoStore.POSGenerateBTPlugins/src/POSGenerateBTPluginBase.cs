@@ -99,9 +99,9 @@ namespace Dravodor.VarastoStore.POSGenerateBTPlugins
                     }
                 }
             }
-            catch (Exception bw)
+            catch (Exception ex)
             {
-                LogError("Błąd podczas wywołania procedury POS_EKSPORT_BT_GENERUJ", bw);
+                LogError("Błąd podczas wywołania procedury POS_EKSPORT_BT_GENERUJ", ex);
                 return null;
             }
 
@@ -141,9 +141,9 @@ namespace Dravodor.VarastoStore.POSGenerateBTPlugins
                     }
                 }
             }
-            catch (Exception bt)
+            catch (Exception ex)
             {
-                LogError("Błąd podczas wywołania procedury POS_EKSPORT_BT_SPRAWDZ", bt);
+                LogError("Błąd podczas wywołania procedury POS_EKSPORT_BT_SPRAWDZ", ex);
                 return null;
             }
         }
