@@ -41,17 +41,15 @@ namespace Dravodor.AutoUpdater.EArchiwumConfigModules
         {
             eArchiwumSettings = null;
 
-            var joinedPath = Path.Combine("eArchiwumSettings.enc");
-            if (!System.IO.File.Exists(joinedPath))
+            var path = "eArchiwumSettings.enc";
+            if (!File.Exists(path))
             {
                 LogError("Missing eArchiwum Settings file");
                 return false;
             }
             try
             {
-                var deSettings = JsonConvert.DeserializeObject<EArchiwumSettings>(DecryptString(System.IO.File.ReadAllText(joinedPath)));
-
-                var settings = deSettings;
+                var settings = JsonConvert.DeserializeObject<EArchiwumSettings>(DecryptString(File.ReadAllText(path)));
                 if (settings == null)
                 {
                     LogError("Missing eArchiwum Settings");
@@ -101,8 +99,8 @@ namespace Dravodor.AutoUpdater.EArchiwumConfigModules
         {
             // Entropy comes from an embedded resource string; changing it makes existing settings
             // files unreadable.
-            var entropyProvider = new ResourceManager("Dravodor.AutoUpdater.EArchiwumConfigModules.Properties.Resources", typeof(GetConfigModule).Assembly);
-            return Encoding.UTF8.GetBytes(entropyProvider.GetString("Entropy"));
+            var resourceManager = new ResourceManager("Dravodor.AutoUpdater.EArchiwumConfigModules.Properties.Resources", typeof(GetConfigModule).Assembly);
+            return Encoding.UTF8.GetBytes(resourceManager.GetString("Entropy"));
         }
         private string TestProtect(string psid, bool isTest)
         {
