@@ -18,7 +18,7 @@ public class GetConfigModule : ModuleAbstract
 			Host.SetProperty("Melleno.PS_ID", TestProtect("iks_" + ksiegSettings.HurtInstanceId, parameters.IsTest));
 			if (ksiegSettings.InstanceId.HasValue)
 			{
-				Host.SetProperty("Melleno.InstanceId", "{" + ksiegSettings.InstanceId.Value.ToString() + "}");
+				Host.SetProperty("Melleno.InstanceId", "{" + ksiegSettings.InstanceId.Value + "}");
 			}
 			Host.SetProperty("Melleno.Nip", ksiegSettings.Nip);
 			Host.SetProperty("Melleno.Host", ksiegSettings.MellenoServer);
@@ -40,34 +40,34 @@ public class GetConfigModule : ModuleAbstract
 		string path = "iKsiegSettings.enc";
 		if (!File.Exists(path))
 		{
-			LogError("Missing iKsieg Settings file", []);
+			LogError("Missing iKsieg Settings file");
 			return false;
 		}
 		try
 		{
-			KsiegSettings? ks = JsonConvert.DeserializeObject<KsiegSettings>(DecryptString(File.ReadAllText(path)));
-			if (ks == null)
+			KsiegSettings? settings = JsonConvert.DeserializeObject<KsiegSettings>(DecryptString(File.ReadAllText(path)));
+			if (settings == null)
 			{
-				LogError("Missing iKsieg Settings", []);
+				LogError("Missing iKsieg Settings");
 				return false;
 			}
 			// A valid GUID is rewritten in the lowercase hyphenated "D" form. Any other value,
 			// including null, passes through unchanged with a warning.
-			ks.HurtInstanceId = NormalizeMellenoInstanceId(ks.HurtInstanceId);
-			if (string.IsNullOrWhiteSpace(ks.MellenoServer))
+			settings.HurtInstanceId = NormalizeMellenoInstanceId(settings.HurtInstanceId);
+			if (string.IsNullOrWhiteSpace(settings.MellenoServer))
 			{
-				LogError("Melleno server is missing", []);
+				LogError("Melleno server is missing");
 				return false;
 			}
 			// This id comes from the separate instance file, not the settings file. A missing or
 			// unparsable file gives null rather than failing.
-			ks.InstanceId = GetAndValidateMellenoInstanceId(mellenoInstanceIdFileName);
-			iKsiegSettings = ks;
+			settings.InstanceId = GetAndValidateMellenoInstanceId(mellenoInstanceIdFileName);
+			iKsiegSettings = settings;
 			return true;
 		}
 		catch (Exception ex)
 		{
-			LogError($"Exception in GetMellenoData: {ex.Message}", []);
+			LogError($"Exception in GetMellenoData: {ex.Message}");
 			return false;
 		}
 	}
@@ -78,7 +78,7 @@ public class GetConfigModule : ModuleAbstract
 		{
 			return normalizedGuid.ToString();
 		}
-		LogWarning("HurtInstanceId '" + hurtInstanceId + "' is not a valid GUID. Using as is.", []);
+		LogWarning("HurtInstanceId '" + hurtInstanceId + "' is not a valid GUID. Using as is.");
 		return hurtInstanceId!;
 	}
 
@@ -107,7 +107,7 @@ public class GetConfigModule : ModuleAbstract
 	{
 		// The entropy comes from an embedded resource and must equal the bytes used when the file
 		// was encrypted.
-		global::System.Resources.ResourceManager resourceManager = new("Dravodor.AutoUpdater.IKsiegConfigModules.Properties.Resources", typeof(GetConfigModule).Assembly);
+		System.Resources.ResourceManager resourceManager = new("Dravodor.AutoUpdater.IKsiegConfigModules.Properties.Resources", typeof(GetConfigModule).Assembly);
 		return System.Text.Encoding.UTF8.GetBytes(resourceManager.GetString("Entropy")!);
 	}
 
@@ -118,15 +118,15 @@ public class GetConfigModule : ModuleAbstract
 		if (isTest && !string.IsNullOrWhiteSpace(psid))
 		{
 			psid = string.Format("{0}_{1}", psid, Environment.MachineName);
-			LogInfo($"Using test protect PS_ID: {psid}", []);
+			LogInfo($"Using test protect PS_ID: {psid}");
 		}
 		// The limit is applied after the test suffix, so a long machine name can cut into the id
 		// itself, e.g. "iks_" + 36-char GUID + "_" + 30-char name = 71, cut to 64.
 		if (psid.Length > MAX_ID_LENGTH)
 		{
-			LogWarning($"PS_ID exceeds {MAX_ID_LENGTH} chars. Original was: {psid}. Cutting...", []);
+			LogWarning($"PS_ID exceeds {MAX_ID_LENGTH} chars. Original was: {psid}. Cutting...");
 			psid = psid.Substring(0, MAX_ID_LENGTH);
-			LogWarning($"PS_ID exceeds {MAX_ID_LENGTH} chars. After cutting: {psid}", []);
+			LogWarning($"PS_ID exceeds {MAX_ID_LENGTH} chars. After cutting: {psid}");
 		}
 		return psid;
 	}
