@@ -25,9 +25,9 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 
 		private readonly ResiliencePipeline<HurtInfo> getHurtInfoPipeline;
 
-		private readonly ResiliencePipeline<bool> sendToApiPolicy;
+		private readonly ResiliencePipeline<bool> sendToApiPipeline;
 
-		private readonly ResiliencePipeline<bool> saveTimestampPolicy;
+		private readonly ResiliencePipeline<bool> saveTimestampPipeline;
 
 		private readonly ResiliencePipeline<ReportResult> getReportFromWebServicePipeline;
 
@@ -66,7 +66,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 				})
 				.AddTimeout(TimeSpan.FromSeconds(60)).Build();
 
-			sendToApiPolicy = new ResiliencePipelineBuilder<bool>()
+			sendToApiPipeline = new ResiliencePipelineBuilder<bool>()
 				.AddRetry(new()
 				{
 					Delay = TimeSpan.FromSeconds(10),
@@ -80,7 +80,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 				})
 				.AddTimeout(TimeSpan.FromSeconds(30)).Build();
 
-			saveTimestampPolicy = new ResiliencePipelineBuilder<bool>()
+			saveTimestampPipeline = new ResiliencePipelineBuilder<bool>()
 				.AddRetry(new()
 				{
 					Delay = TimeSpan.FromSeconds(10),
@@ -161,7 +161,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 			// Raport/NewTimestamp, and a null then gets saved.
 			string newTimestamp = timestampService.GetTimestampFromXml(report.Xml);
 
-			var result = await sendToApiPolicy.ExecuteAsync(async token =>
+			var result = await sendToApiPipeline.ExecuteAsync(async token =>
 			{
 				return await apiHelper.SendReportXml(httpClient, report.Xml, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
@@ -173,7 +173,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 			{
 				// Synchronous Execute. It blocks this thread for up to 10 retries at 10 s, limited
 				// by the 30 s timeout.
-				var timestampSaved = saveTimestampPolicy.Execute(token => timestampService.SaveTimestamp(newTimestamp), cancellationToken);
+				var timestampSaved = saveTimestampPipeline.Execute(token => timestampService.SaveTimestamp(newTimestamp), cancellationToken);
 				if (!timestampSaved)
 				{
 					LogError("Nie udało się zapisać timestampu z eArchiwum.", null);
@@ -209,7 +209,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 				TypBledu = "BrakParametrow",
 				OpisBledu = "Brak ustawnionych wszystkich wymaganych parametrów w bazie Hurt-u: " + string.Join(",", missingParameters),
 			};
-			await sendToApiPolicy.ExecuteAsync(async token =>
+			await sendToApiPipeline.ExecuteAsync(async token =>
 			{
 				return await apiHelper.SendErrorInfo(httpClient, errorRequest, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);
@@ -239,7 +239,7 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor
 				TypBledu = "BladPobraniaDanychEArchiwum",
 				OpisBledu = errorMessage ?? "BladPobraniaDanychEArchiwum"
 			};
-			await sendToApiPolicy.ExecuteAsync(async token =>
+			await sendToApiPipeline.ExecuteAsync(async token =>
 			{
 				return await apiHelper.SendErrorInfo(httpClient, errorRequest, token).ConfigureAwait(false);
 			}, cancellationToken).ConfigureAwait(false);

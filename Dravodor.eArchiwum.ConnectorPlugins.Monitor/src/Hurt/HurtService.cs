@@ -120,15 +120,14 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.Hurt
                 using (SqlConnection conn = new SqlConnection(connectionString))
                 {
                     await conn.OpenAsync(cancellationToken).ConfigureAwait(false);
-                    var cmdText = "dbo.KHS_GH_DANE_ZWROC";
-                    using (SqlCommand command = new SqlCommand(cmdText, conn))
+                    using (SqlCommand command = new SqlCommand("dbo.KHS_GH_DANE_ZWROC", conn))
                     {
                         command.CommandType = CommandType.StoredProcedure;
                         command.CommandTimeout = timeout;
                         // Only the first row returned by the procedure is used.
                         command.Parameters.AddWithValue("SEKCJA", "KONFIG");
-                        var rdr = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
-                        if (await rdr.ReadAsync(cancellationToken).ConfigureAwait(false))
+                        var reader = await command.ExecuteReaderAsync(cancellationToken).ConfigureAwait(false);
+                        if (await reader.ReadAsync(cancellationToken).ConfigureAwait(false))
                         {
                             // Columns are read by position: 0 and 2 as strings, 1 as a
                             // uniqueidentifier formatted like
@@ -136,9 +135,9 @@ namespace Dravodor.eArchiwum.ConnectorPlugins.Monitor.Hurt
                             // throws.
                             return new HurtInfo
                             {
-                                Nip = rdr.GetString(0),
-                                IdInstalacji = rdr.GetGuid(1).ToString(),
-                                PsId = rdr.GetString(2)
+                                Nip = reader.GetString(0),
+                                IdInstalacji = reader.GetGuid(1).ToString(),
+                                PsId = reader.GetString(2)
                             };
                         }
                     }
