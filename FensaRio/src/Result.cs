@@ -80,12 +80,12 @@ public class Result<T> : ResultBase where T : class
         return new Result<T>(value);
     }
 
-    public static new Result<T> Failure(Error error)
+    public static Result<T> Failure(Error error)
     {
         return new Result<T>(false, error);
     }
 
-    public static new Result<T> Exception(Error error)
+    public static Result<T> Exception(Error error)
     {
         return new Result<T>(false, error)
         {
