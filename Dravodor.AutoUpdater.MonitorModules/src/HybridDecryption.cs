@@ -60,14 +60,14 @@ namespace Dravodor.AutoUpdater.MonitorModules
                 var encryptedAesKeyLengthBuffer = new byte[4];
                 var ivLengthBuffer = new byte[4];
 
-                var encryptedAesKeyLengthLength = encryptedStream.Read(encryptedAesKeyLengthBuffer, 0, encryptedAesKeyLengthBuffer.Length);
-                if (encryptedAesKeyLengthLength != encryptedAesKeyLengthBuffer.Length)
+                var encryptedAesKeyLengthReadLength = encryptedStream.Read(encryptedAesKeyLengthBuffer, 0, encryptedAesKeyLengthBuffer.Length);
+                if (encryptedAesKeyLengthReadLength != encryptedAesKeyLengthBuffer.Length)
                 {
                     throw new InvalidOperationException("Incorrect format (2)");
                 }
 
-                var ivLengthLength = encryptedStream.Read(ivLengthBuffer, 0, ivLengthBuffer.Length);
-                if (ivLengthLength != ivLengthBuffer.Length)
+                var ivLengthReadLength = encryptedStream.Read(ivLengthBuffer, 0, ivLengthBuffer.Length);
+                if (ivLengthReadLength != ivLengthBuffer.Length)
                 {
                     throw new InvalidOperationException("Incorrect format (3)");
                 }
